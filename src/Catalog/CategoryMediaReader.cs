@@ -1,0 +1,16 @@
+using Prinerio.Storefront.Connector.Staging;
+
+namespace Prinerio.Storefront.Connector.Catalog
+{
+    public class CategoryMediaReader : MediaReader
+    {
+        public CategoryMediaReader(IStagingRepository stagingRepository, ISerializer serializer) : base(stagingRepository, serializer)
+        {
+        }
+
+        protected override StagingType StagingType
+        {
+            get { return StagingType.CategoryMedia; }
+        }
+    }
+}

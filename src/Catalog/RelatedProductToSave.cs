@@ -1,0 +1,28 @@
+using EPiServer.Commerce.Catalog.Linking;
+using EPiServer.Core;
+using System.Collections.Generic;
+
+namespace Prinerio.Storefront.Connector.Catalog
+{
+    public class RelatedProductToSave
+    {
+        private readonly ContentReference _contentReference;
+        private readonly List<Association> _entryRelations;
+
+        public RelatedProductToSave(ContentReference contentReference, List<Association> entryRelations)
+        {
+            _contentReference = contentReference;
+            _entryRelations = entryRelations;
+        }
+
+        public ContentReference ContentReference
+        {
+            get { return _contentReference; }
+        }
+
+        public List<Association> EntryRelations
+        {
+            get { return _entryRelations; }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using Prinerio.Storefront.Connector.Settings;
+
+namespace Prinerio.Storefront.Connector.Catalog
+{
+    public class ProductCodeResolver : IProductCodeResolver
+    {
+        private readonly IChannelConfiguration _channelConfiguration;
+
+        public ProductCodeResolver(IChannelConfiguration channelConfiguration)
+        {
+            _channelConfiguration = channelConfiguration;
+        }
+
+        public string ResolveCode(string id)
+        {
+            return id + "_" + _channelConfiguration.StoreId;
+        }
+
+        public string ResolveRecordId(string code)
+        {
+            return code.Replace("_" + _channelConfiguration.StoreId, String.Empty);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Prinerio.Storefront.Connector {
+    internal interface ILicenseValidation
+    {
+        void Validate();
+    }
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Prinerio.Storefront.Connector {
+    internal interface ISiteProvider {
+        IEnumerable<string> GetAllSites();
+        IList<string> GetAllHostnames();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Prinerio.Storefront.Connector.Catalog
+{
+	public interface IVariationCodeResolver
+	{
+		string ResolveCode(string id);
+		string ResolveRecordId(string code);
+	}
+}

@@ -1,0 +1,8 @@
+namespace Prinerio.Storefront.Connector.Catalog
+{
+	public enum SortOrder
+	{
+		ParentsFirst,
+		ChildrenFirst
+	}
+}

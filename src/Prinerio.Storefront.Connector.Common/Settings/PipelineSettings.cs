@@ -1,0 +1,6 @@
+namespace Prinerio.Storefront.Connector.Settings;
+
+public class PipelineSettings : IPipelineSettings
+{
+    public int PagingSize { get; set; }
+}

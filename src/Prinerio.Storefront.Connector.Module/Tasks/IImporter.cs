@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using Prinerio.Storefront.Connector.Diagnostics;
+
+namespace Prinerio.Storefront.Connector {
+
+    public interface IImporter {
+        void Execute(
+            ImportContext context,
+            IReadOnlyCollection<IImportTask> importTasks,
+            IRuntimeProfilingItem profilingItem);
+    }
+}

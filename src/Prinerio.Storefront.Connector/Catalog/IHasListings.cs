@@ -1,0 +1,7 @@
+namespace Prinerio.Storefront.Connector.Catalog
+{
+    public interface IHasListings
+    {
+        string SerializedListings { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using System.Linq;
+using Prinerio.Storefront.Connector.Diagnostics;
+using EPiServer.Commerce.Catalog.ContentTypes;
+using IBundleConfigurationJson = Prinerio.Storefront.Connector.Catalog.IBundleConfiguration;
+
+namespace Prinerio.Storefront.Connector.Catalog
+{
+    public class ProductKitMatrixPatcher<TProductKit> : IPatcher<ProductKitDto, ProductKitToSave<TProductKit>> where TProductKit : BundleContent, IBundleConfigurationJson
+    {
+        public IEnumerable<TransformedItem<ProductKitDto, ProductKitToSave<TProductKit>>> Patch(ImportContext context, IEnumerable<TransformedItem<ProductKitDto, ProductKitToSave<TProductKit>>> transformedItems, IRuntimeProfilingItem profilingItem)
+        {
+            return transformedItems.Select(item => profilingItem.MonitorStep(() =>
+            {
+                var service = new BundleConfigurationService(item.Source);
+                var bundle = item.Target.Bundle;
+                bundle.ProductKitToVariationMapJson = service.ToJson();
+
+                return item;
+            }));
+        }
+    }
+}

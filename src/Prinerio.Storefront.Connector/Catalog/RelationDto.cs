@@ -1,0 +1,9 @@
+namespace Prinerio.Storefront.Connector.Catalog
+{
+    public class RelationDto
+    {
+        public string RelationName { get; set; }
+
+        public long RelatedProductRecordId { get; set; }
+    }
+}

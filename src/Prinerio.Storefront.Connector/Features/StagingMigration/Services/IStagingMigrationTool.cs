@@ -1,0 +1,9 @@
+namespace Prinerio.Storefront.Connector.Features.StagingMigration.Services
+{
+    public interface IStagingMigrationTool
+    {
+        bool CreateTables();
+        bool EmptyTables();
+        StagingMigrationTableCount GetCountFromTables();
+    }
+}

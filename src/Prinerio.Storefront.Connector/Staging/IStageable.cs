@@ -1,0 +1,7 @@
+namespace Prinerio.Storefront.Connector.Staging
+{
+    public interface IStageable
+    {
+        StagingDocument Document { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Prinerio.Storefront.Connector
+{
+    internal interface IStorefrontInitializationStatus
+    {
+        bool IsInitialized { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Prinerio.Storefront.Connector.Licensing
+{
+    public enum LicenseType
+    {
+        Trial = 1,
+        Standard,
+        Personal,
+        Floating,
+        Subscription
+    }
+}

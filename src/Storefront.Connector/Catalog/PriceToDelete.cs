@@ -1,0 +1,9 @@
+using Mediachase.Commerce.Pricing;
+
+namespace Prinerio.Storefront.Connector.Catalog
+{
+    public class PriceToDelete
+    {
+        public IPriceDetailValue Price { get; set; }
+    }
+}

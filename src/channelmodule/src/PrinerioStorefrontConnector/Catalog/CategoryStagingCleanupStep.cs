@@ -1,0 +1,28 @@
+using System;
+using Prinerio.Storefront.Connector.Common.Staging;
+using Prinerio.Storefront.Connector.Diagnostics;
+
+namespace Prinerio.Storefront.Connector.Catalog
+{
+    public class CategoryStagingCleanupStep : IImportStep
+    {
+        private readonly IStagingRepository _stagingRepository;
+
+        public CategoryStagingCleanupStep(IStagingRepository stagingRepository)
+        {
+            if (stagingRepository == null)
+            {
+                throw new ArgumentNullException(nameof(stagingRepository));
+            }
+
+            _stagingRepository = stagingRepository;
+        }
+
+        public string StepName { get; set; }
+
+        public void Execute(ImportContext context, IRuntimeProfilingItem profilingItem)
+        {
+            _stagingRepository.RemoveAllOfType(StagingType.Category, context.StoreId);
+        }
+    }
+}

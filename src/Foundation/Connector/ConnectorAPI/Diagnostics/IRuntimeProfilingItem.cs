@@ -2,7 +2,7 @@ using System;
 
 namespace Prinerio.Storefront.Connector.Diagnostics
 {
-    public interface IRuntimeProfilingItem
+    public interface IRuntimeProfilingItem : IProfilingItem
     {
         IRuntimeProfilingItem CreateSubItem(string name, int stepcount = 0);
 

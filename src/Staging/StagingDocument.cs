@@ -1,6 +1,6 @@
 using System;
 
-namespace Prinerio.Storefront.Connector.Staging
+namespace Prinerio.Storefront.Connector.Common.Staging
 {
     public class StagingDocument
     {

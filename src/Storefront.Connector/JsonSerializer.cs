@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 
-namespace Prinerio.Storefront.Connector
+namespace Prinerio.Storefront.Connector.Common
 {
     public class JsonSerializer : ISerializer
     {

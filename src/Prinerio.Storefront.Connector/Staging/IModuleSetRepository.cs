@@ -1,4 +1,4 @@
-namespace Prinerio.Storefront.Connector.Staging
+namespace Prinerio.Storefront.Connector.Common.Staging
 {
     public interface IModuleSetRepository
     {
@@ -6,5 +6,8 @@ namespace Prinerio.Storefront.Connector.Staging
         void WriteNewSet(string group, int set);
         int GetCurrentSet(string group, string module);
         int GetNextSet(string group);
+        int CreateSet(string group);
+        void MarkSetAsReadyForProcessing(int set);
+        bool TryGetCurrentSet(string group, string module, out int set);
     }
 }

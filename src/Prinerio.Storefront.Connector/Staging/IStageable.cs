@@ -1,4 +1,4 @@
-namespace Prinerio.Storefront.Connector.Staging
+namespace Prinerio.Storefront.Connector.Common.Staging
 {
     public interface IStageable
     {

@@ -1,4 +1,4 @@
-namespace Prinerio.Storefront.Connector.Staging
+namespace Prinerio.Storefront.Connector.Common.Staging
 {
     /// <summary>
     /// Repository to handle <see cref="StagingDocument"/>s

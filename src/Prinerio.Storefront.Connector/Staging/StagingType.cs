@@ -1,4 +1,4 @@
-namespace Prinerio.Storefront.Connector.Staging
+namespace Prinerio.Storefront.Connector.Common.Staging
 {
     public enum StagingType
     {
@@ -10,6 +10,15 @@ namespace Prinerio.Storefront.Connector.Staging
         Store = 6,
         ProductKit = 7,
         ProductKitMedia = 8,
-        CategoryMedia = 9
+        CategoryMedia = 9,
+        NodeMedia = CategoryMedia,
+        CategoryNode = 10,
+        CategoryNodeDeletion = 11,
+        PriceSetDto = 12,
+        PriceDeletion = 13,
+        ProductMediaDeletion = 14,
+        VariationMediaDeletion = 15,
+        CategoryMediaDeletion = 16,
+        Sku = 17
     }
 }

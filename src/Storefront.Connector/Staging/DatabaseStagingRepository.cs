@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Prinerio.Storefront.Connector.Settings;
 using Dapper;
+using Prinerio.Storefront.Connector.Common.Staging;
 
 namespace Prinerio.Storefront.Connector.Staging
 {

@@ -22,5 +22,20 @@ namespace Prinerio.Storefront.Connector.Staging
         {
             return 0;
         }
+
+        public int CreateSet(string group)
+        {
+            return 0;
+        }
+
+        public void MarkSetAsReadyForProcessing(int set)
+        {
+        }
+
+        public bool TryGetCurrentSet(string group, string module, out int set)
+        {
+            set = 0;
+            return false;
+        }
     }
 }

@@ -179,13 +179,13 @@ namespace Prinerio.Storefront.Connector.Licensing
 
 		public void Validate()
 		{
-			var license = _licenseProvider.GetLicense();
-
-			var validator = new CustomLicenseValidator(PublicKey, license, false);
-			validator.DisableTimeServersCheck = true;
-
 			try
 			{
+				var license = _licenseProvider.GetLicense();
+
+				var validator = new CustomLicenseValidator(PublicKey, license, false);
+				validator.DisableTimeServersCheck = true;
+
 				validator.AssertValidLicense();
 				validator.DisableFutureChecks();
 

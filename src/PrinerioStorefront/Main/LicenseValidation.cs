@@ -42,7 +42,7 @@ namespace Prinerio.Storefront.Connector
 				licenseValidator.AssertValidLicense();
 				licenseValidator.DisableFutureChecks();
 
-				if (licenseValidator.LicenseType == LicenseType.None)
+				if (licenseValidator.LicenseType == Rhino.Licensing.LicenseType.None)
 				{
 					var message = string.Format(@"<span style=""color:red;""><b>{0}</b><span>", "Your Prinerio Storefront license is invalid");
 					throw new InvalidLicenseException(message);

@@ -6,12 +6,12 @@ namespace Prinerio.Storefront.Connector
 {
 	internal static class LicenseValidatorFactory
 	{
-		internal static ILicenseValidation Create(ISiteDefinitionRepository siteDefinitionRepository, IStorefrontLoggerFactory storefrontLoggerFactory)
+		internal static Licensing.ILicenseValidation Create(ISiteDefinitionRepository siteDefinitionRepository, IStorefrontLoggerFactory storefrontLoggerFactory)
 		{
 			var licenseFilePath = Path.Combine(
 				System.AppDomain.CurrentDomain.BaseDirectory,
 				"Prinerio-Storefront.license");
-			return new LicenseValidation(new MacAddressProvider(), new SiteProvider(siteDefinitionRepository, storefrontLoggerFactory), licenseFilePath);
+			return Licensing.LicenseValidatorFactory.Create(new Licensing.LicenseFileProvider(licenseFilePath), new SiteProvider(siteDefinitionRepository, storefrontLoggerFactory), null, storefrontLoggerFactory);
 		}
 	}
 }

@@ -7,7 +7,7 @@ using EPiServer.Web;
 
 namespace Prinerio.Storefront.Connector
 {
-	internal class SiteProvider : ISiteProvider
+	internal class SiteProvider : ISiteProvider, Licensing.ISiteProvider
 	{
 		private readonly ISiteDefinitionRepository _siteDefinitionRepository;
 		private readonly IStorefrontLoggerFactory _storefrontLoggerFactory;

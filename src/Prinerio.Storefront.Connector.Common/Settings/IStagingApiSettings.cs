@@ -1,0 +1,5 @@
+namespace Prinerio.Storefront.Connector.Common.Settings;
+
+public interface IStagingApiSettings
+{
+}

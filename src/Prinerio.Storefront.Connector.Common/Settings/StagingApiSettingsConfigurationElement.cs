@@ -1,0 +1,7 @@
+using System.Configuration;
+
+namespace Prinerio.Storefront.Connector.Common.Settings;
+
+public class StagingApiSettingsConfigurationElement : ConfigurationElement, IStagingApiSettings
+{
+}

@@ -1,6 +1,8 @@
 namespace Prinerio.Storefront.Connector.Catalog
 {
-    public class PropertyDto
+    using Prinerio.Storefront.Connector.Common.Catalog;
+
+    public class PropertyDto : IPropertyDto
     {
         public string KeyName { get; set; }
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace Prinerio.Storefront.Connector.Catalog
+namespace Prinerio.Storefront.Connector.Common.Catalog
 {
 	public enum PropertyType
 	{
@@ -13,6 +13,14 @@ namespace Prinerio.Storefront.Connector.Catalog
 		Boolean = 6,
 		Long = 7,
 		Byte = 8,
+		ShortString = 9,
+		String = 10,
+		StringDictionary = 11,
+		Guid = 12,
+		Number = 13,
+		EmulatedNumber = 14,
+		Date = 15,
+		Select = 16,
 
 		Video = 40,
 		Image = 41

@@ -1,0 +1,11 @@
+namespace Prinerio.Storefront.Connector.Common.Catalog
+{
+    public interface IPropertyDto
+    {
+        string KeyName { get; }
+
+        object Value { get; }
+
+        PropertyType PropertyType { get; }
+    }
+}

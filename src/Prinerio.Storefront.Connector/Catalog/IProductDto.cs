@@ -1,17 +1,16 @@
 using System.Collections.Generic;
 
-namespace Prinerio.Storefront.Connector.Catalog
+namespace Prinerio.Storefront.Connector.Common.Catalog
 {
     public interface IProductDto
     {
-        long RecordId { get; set; }
+        string RecordId { get; set; }
         string ProductName { get; set; }
-        ICollection<VariationDto> Variations { get; set; }
-        long CategoryId { get; set; }
-        ICollection<PropertyDto> DefaultProductProperties { get; set; }
+        ICollection<IVariationDto> Variations { get; }
+        string CategoryId { get; set; }
+        IEnumerable<IPropertyDto> DefaultProductProperties { get; }
         string Language { get; set; }
-        ICollection<RelationDto> Relations { get; set; }
-        long CatalogId { get; set; }
-        ICollection<long> Categories { get; set; }
+        string CatalogId { get; set; }
+        ICollection<string> Categories { get; set; }
     }
 }

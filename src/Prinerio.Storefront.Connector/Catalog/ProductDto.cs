@@ -1,22 +1,28 @@
 namespace Prinerio.Storefront.Connector.Catalog
 {
     using System.Collections.Generic;
+    using System.Linq;
 
-    using Prinerio.Storefront.Connector.Staging;
+    using Prinerio.Storefront.Connector.Common.Catalog;
+    using Prinerio.Storefront.Connector.Common.Staging;
 
     using Newtonsoft.Json;
 
     public class ProductDto : IProductDto, IStageable, IHasListings
     {
-        public long RecordId { get; set; }
+        public string RecordId { get; set; }
 
         public string ProductName { get; set; }
 
         public ICollection<VariationDto> Variations { get; set; }
 
-        public long CategoryId { get; set; }
+        ICollection<IVariationDto> IProductDto.Variations => Variations?.ToList<IVariationDto>();
+
+        public string CategoryId { get; set; }
 
         public ICollection<PropertyDto> DefaultProductProperties { get; set; }
+
+        IEnumerable<IPropertyDto> IProductDto.DefaultProductProperties => DefaultProductProperties;
 
         public string Language { get; set; }
 
@@ -24,9 +30,9 @@ namespace Prinerio.Storefront.Connector.Catalog
 
         public string SerializedListings { get; set; }
 
-        public long CatalogId { get; set; }
+        public string CatalogId { get; set; }
 
-        public ICollection<long> Categories { get; set; }
+        public ICollection<string> Categories { get; set; }
 
         [JsonIgnore]
         public StagingDocument Document { get; set; }

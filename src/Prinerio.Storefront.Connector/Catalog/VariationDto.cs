@@ -2,9 +2,11 @@ namespace Prinerio.Storefront.Connector.Catalog
 {
     using System.Collections.Generic;
 
-    public class VariationDto
+    using Prinerio.Storefront.Connector.Common.Catalog;
+
+    public class VariationDto : IVariationDto
     {
-        public long DistinctProductVariantId { get; set; }
+        public string DistinctProductVariantId { get; set; }
 
         public string ProductNumber { get; set; }
 
@@ -17,5 +19,7 @@ namespace Prinerio.Storefront.Connector.Catalog
         public string Configuration { get; set; }
 
         public ICollection<PropertyDto> DefaultProductVariationProperties { get; set; }
+
+        IEnumerable<IPropertyDto> IVariationDto.DefaultProductVariationProperties => DefaultProductVariationProperties;
     }
 }

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Prinerio.Storefront.Connector.Settings;
 using Dapper;
-using Prinerio.Storefront.Connector.Common.Staging;
 
-namespace Prinerio.Storefront.Connector.Staging
+namespace Prinerio.Storefront.Connector.Common.Staging
 {
     public class DatabaseStagingRepository : IStagingRepository
     {

@@ -3,6 +3,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 	public enum SortOrder
 	{
 		ParentsFirst,
-		ChildrenFirst
+		ChildrenFirst,
+		ChildrenLast = ParentsFirst
 	}
 }

@@ -104,7 +104,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 
     private TransformedItem<TEntryMediaDto, EntryMediaToSave<TEntry, TMedia>> TransformEntry(TEntryMediaDto item, TEntry entry)
     {
-      var urlsToImport = item.Media.Select(x => x.Url).ToHashSet(StringComparer.OrdinalIgnoreCase);
+      var urlsToImport = new HashSet<string>(item.Media.Select(x => x.Url), StringComparer.OrdinalIgnoreCase);
       var existingFiles = LoadExistingFiles(entry);
 
             var lookup = item.Media.Select(x => TryTransformMediaItem(x, existingFiles.GetValueOrDefault(x.Url), entry))

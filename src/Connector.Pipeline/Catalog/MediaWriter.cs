@@ -85,7 +85,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 
         private static void UnlinkMedia(TEntry entry, IEnumerable<ContentReference> mediaLinks)
         {
-            var removeSet = mediaLinks.ToHashSet();
+            var removeSet = new HashSet<ContentReference>(mediaLinks);
             entry.CommerceMediaCollection.RemoveWhere(x => removeSet.Contains(x.AssetLink));
         }
 

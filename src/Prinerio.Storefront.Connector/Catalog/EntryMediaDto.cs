@@ -3,23 +3,32 @@ namespace Prinerio.Storefront.Connector.Catalog
     using System.Collections.Generic;
     using System.Linq;
 
+    using Prinerio.Storefront.Connector.Common.Catalog;
+    using Prinerio.Storefront.Connector.Common.Staging;
     using Prinerio.Storefront.Connector.Diagnostics;
-    using Prinerio.Storefront.Connector.Staging;
 
     using Newtonsoft.Json;
 
-    public class MediaDto
+    public class MediaDto : IMediaDto
     {
         public string AltText { get; set; }
 
         public string Url { get; set; }
+
+        public string AssetType { get; set; }
+
+        public string GroupName { get; set; }
     }
 
     public class EntryMediaDto : IEntryMediaDto, IStageable
     {
-        public long RecordId { get; set; }
+        public string RecordId { get; set; }
 
         public IReadOnlyCollection<MediaDto> Media { get; set; }
+
+        IReadOnlyCollection<IMediaDto> IEntryMediaDto.Media => Media;
+
+        public bool IsPartial { get; set; }
 
         [JsonIgnore]
         public StagingDocument Document { get; set; }

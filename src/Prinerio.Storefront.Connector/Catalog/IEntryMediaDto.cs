@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 
-namespace Prinerio.Storefront.Connector.Catalog
+namespace Prinerio.Storefront.Connector.Common.Catalog
 {
 	public interface IEntryMediaDto
 	{
-		long RecordId { get; set; }
-        IReadOnlyCollection<MediaDto> Media { get; set; }
+		string RecordId { get; set; }
+        IReadOnlyCollection<IMediaDto> Media { get; }
+        bool IsPartial { get; set; }
 	}
 }

@@ -1,6 +1,6 @@
 namespace Prinerio.Storefront.Connector.Catalog
 {
-    using Prinerio.Storefront.Connector.Staging;
+    using Prinerio.Storefront.Connector.Common.Staging;
 
     public class ProductKitMediaReader : MediaReader
     {

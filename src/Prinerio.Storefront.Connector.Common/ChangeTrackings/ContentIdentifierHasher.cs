@@ -1,0 +1,6 @@
+namespace Prinerio.Storefront.Connector.Common.ChangeTrackings
+{
+    public class ContentIdentifierHasher : IContentIdentifierHasher
+    {
+    }
+}

@@ -89,7 +89,25 @@ namespace Prinerio.Storefront.Connector.Staging
             }
         }
 
+        public int CreateSet(string group)
+        {
+            var set = GetNextSet(group);
+            WriteNewSet(group, set);
+            return set;
+        }
+
+        public void MarkSetAsReadyForProcessing(int set)
+        {
+            // A set is ready for processing once its row is in [Storefront_ModuleSet] (written by CreateSet);
+            // the tables hold no other state for it.
+        }
+
         public int GetCurrentSet(string group, string module)
+        {
+            return TryGetCurrentSet(group, module, out var set) ? set : GetLastSet(group);
+        }
+
+        public bool TryGetCurrentSet(string group, string module, out int set)
         {
             const string query =
                 @"SELECT TOP 1 [Storefront_ModuleSet].[Set]
@@ -104,18 +122,12 @@ namespace Prinerio.Storefront.Connector.Staging
                     )
                     ORDER BY [Storefront_ModuleSet].[Set] ASC";
 
-            int result;
             using (var connection = _connectionFactory.CreateAndOpen(_moduleSetRepositorySettings.ConnectionString))
             {
-                result = connection.Query<int>(query, new { Group = group, Module = module}, commandTimeout: _moduleSetRepositorySettings.CommandTimeout).FirstOrDefault();
+                set = connection.Query<int>(query, new { Group = group, Module = module}, commandTimeout: _moduleSetRepositorySettings.CommandTimeout).FirstOrDefault();
             }
 
-            if (result == 0)
-            {
-                result = GetLastSet(group);
-            }
-
-            return result;
+            return set != 0;
         }
 
         public int GetNextSet(string group)

@@ -1,0 +1,6 @@
+namespace Prinerio.Storefront.Connector.Common.Migration;
+
+public interface IMigrationEngine
+{
+    void Migrate();
+}

@@ -46,7 +46,7 @@ public class StorefrontRunner
     {
         ThreadContext.Properties["job"] = moduleName;
 
-        LicenseValidatorFactory.Create(licenseProvider, siteProvider, pmcEnvironmentProvider, storefrontLoggerFactory).Validate();
+        Licensing.LicenseValidatorFactory.Create(licenseProvider, siteProvider, pmcEnvironmentProvider, storefrontLoggerFactory).Validate();
 
         var status = new List<IProfilingItem>();
         foreach (var configuration in moduleConfiguration.Channels)

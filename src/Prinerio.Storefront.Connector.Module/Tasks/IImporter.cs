@@ -4,7 +4,7 @@ using Prinerio.Storefront.Connector.Diagnostics;
 namespace Prinerio.Storefront.Connector {
 
     public interface IImporter {
-        void Execute(
+        ImporterResult Execute(
             ImportContext context,
             IReadOnlyCollection<IImportTask> importTasks,
             IRuntimeProfilingItem profilingItem);

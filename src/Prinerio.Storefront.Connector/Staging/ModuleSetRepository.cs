@@ -3,9 +3,8 @@ using System.Data.SqlClient;
 using System.Linq;
 using Prinerio.Storefront.Connector.Settings;
 using Dapper;
-using Prinerio.Storefront.Connector.Common.Staging;
 
-namespace Prinerio.Storefront.Connector.Staging
+namespace Prinerio.Storefront.Connector.Common.Staging
 {
     public class ModuleSetRepository : IModuleSetRepository
     {

@@ -20,7 +20,7 @@ namespace Prinerio.Storefront.Connector
 			_moduleSetRepository = moduleSetRepository;
 		}
 
-		public void Execute(
+		public virtual ImporterResult Execute(
 			ImportContext context,
 			IReadOnlyCollection<IImportTask> importTasks,
 			IRuntimeProfilingItem profilingItem)
@@ -34,9 +34,11 @@ namespace Prinerio.Storefront.Connector
 
 				profilingItem.Step();
 			}
+
+			return new ImporterResult();
 		}
 
-		private void PrepareContext(ImportContext context)
+		protected void PrepareContext(ImportContext context)
 		{
 			context.SetCurrentSet(_moduleSetRepository.GetCurrentSet(context.Group, context.Module));
 			context.SetNextSet(_moduleSetRepository.GetNextSet(context.Group));

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Prinerio.Storefront.Connector.Licensing;
 using Rhino.Licensing;
 
 namespace Prinerio.Storefront.Connector

@@ -1,12 +1,13 @@
 using System.IO;
 using EPiServer.Web;
+using Prinerio.Storefront.Connector.Licensing;
 using Prinerio.Storefront.Connector.Logging;
 
 namespace Prinerio.Storefront.Connector
 {
 	internal static class LicenseValidatorFactory
 	{
-		internal static Licensing.ILicenseValidation Create(ISiteDefinitionRepository siteDefinitionRepository, IStorefrontLoggerFactory storefrontLoggerFactory)
+		internal static ILicenseValidation Create(ISiteDefinitionRepository siteDefinitionRepository, IStorefrontLoggerFactory storefrontLoggerFactory)
 		{
 			var licenseFilePath = Path.Combine(
 				System.AppDomain.CurrentDomain.BaseDirectory,

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
+using Prinerio.Storefront.Connector.Licensing;
 
 namespace Prinerio.Storefront.Connector
 {

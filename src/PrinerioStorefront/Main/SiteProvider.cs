@@ -4,10 +4,11 @@ using System.Linq;
 using Prinerio.Storefront.Connector.Logging;
 using EPiServer.Logging;
 using EPiServer.Web;
+using Prinerio.Storefront.Connector.Licensing;
 
 namespace Prinerio.Storefront.Connector
 {
-	internal class SiteProvider : ISiteProvider, Licensing.ISiteProvider
+	internal class SiteProvider : ISiteProvider
 	{
 		private readonly ISiteDefinitionRepository _siteDefinitionRepository;
 		private readonly IStorefrontLoggerFactory _storefrontLoggerFactory;

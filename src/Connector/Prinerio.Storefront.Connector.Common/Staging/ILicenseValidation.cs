@@ -1,6 +1,0 @@
-namespace Prinerio.Storefront.Connector {
-    internal interface ILicenseValidation
-    {
-        void Validate();
-    }
-}

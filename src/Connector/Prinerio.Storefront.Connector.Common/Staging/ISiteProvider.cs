@@ -1,8 +1,0 @@
-using System.Collections.Generic;
-
-namespace Prinerio.Storefront.Connector {
-    internal interface ISiteProvider {
-        IEnumerable<string> GetAllSites();
-        IList<string> GetAllHostnames();
-    }
-}

@@ -7,6 +7,7 @@ using Prinerio.Storefront.Connector.Bootstrapper;
 using Prinerio.Storefront.Connector.Common;
 using Prinerio.Storefront.Connector.Common.Staging;
 using Prinerio.Storefront.Connector.Diagnostics;
+using Prinerio.Storefront.Connector.Features.StagingMigration.Services;
 using Prinerio.Storefront.Connector.Licensing;
 using Prinerio.Storefront.Connector.Logging;
 using Prinerio.Storefront.Connector.Settings;
@@ -67,6 +68,7 @@ public class StorefrontRunner
         var engine = bootstrapper.GetEngine();
         container.Configure(c => c.For<IStorefrontEngine>().Singleton().Use(engine));
         container.Configure(c => c.For<IStagingMigrationService>().Singleton().Use<StagingMigrationService>());
+        container.Configure(c => c.For<IStagingMigrationTool>().Singleton().Use<StagingMigrationTool>());
 
         container.Configure(c => c.For<IStorefrontInitializationStatus>().Singleton().Use(new StorefrontInitializationStatus(true)));
     }

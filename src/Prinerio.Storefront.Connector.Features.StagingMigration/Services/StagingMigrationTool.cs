@@ -171,6 +171,27 @@ namespace Prinerio.Storefront.Connector.Features.StagingMigration.Services
             }
         }
 
+        public bool ClearProcessedTables()
+        {
+            try
+            {
+                using (var connection = _connectionFactory.CreateAndOpen(_databaseStagingSettings.ConnectionString))
+                {
+                    connection.Execute("TRUNCATE TABLE [Storefront_StagingDocumentProcesses]");
+                }
+                using (var connection = _connectionFactory.CreateAndOpen(_moduleSetRepositorySettings.ConnectionString))
+                {
+                    connection.Execute("TRUNCATE TABLE [Storefront_ModuleSetProcesses]");
+                }
+
+                return true;
+            }
+            catch(Exception)
+            {
+                return false;
+            }
+        }
+
         public StagingMigrationTableCount GetCountFromTables()
         {
             try

@@ -49,6 +49,7 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
 
             container.Configure(c => c.For<IStorefrontEngine>().Singleton().Use(engine));
             container.Configure(c => c.For<IStagingMigrationService>().Singleton().Use<StagingMigrationService>());
+            container.Configure(c => c.For<Features.StagingMigration.Services.IStagingMigrationTool>().Singleton().Use<Features.StagingMigration.Services.StagingMigrationTool>());
             container.Configure(c => c.For<IResourceResolver>().Singleton().Use<ResourceResolver>());
         }
 

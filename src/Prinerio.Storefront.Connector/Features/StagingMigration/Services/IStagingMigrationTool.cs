@@ -4,6 +4,7 @@ namespace Prinerio.Storefront.Connector.Features.StagingMigration.Services
     {
         bool CreateTables();
         bool EmptyTables();
+        bool ClearProcessedTables();
         StagingMigrationTableCount GetCountFromTables();
     }
 }

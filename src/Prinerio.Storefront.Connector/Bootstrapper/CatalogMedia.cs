@@ -1,7 +1,8 @@
 using EPiServer.Core;
 using EPiServer.Framework.DataAnnotations;
+using Prinerio.Storefront.Connector.Catalog;
 
-namespace Prinerio.Storefront.Connector.Catalog
+namespace Prinerio.Storefront.Connector.Images
 {
     /// <summary>
     /// The site's media content type for the files the catalog import downloads.

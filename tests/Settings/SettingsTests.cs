@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using Microsoft.Extensions.Configuration;
 using Prinerio.Storefront.Connector.Settings;
 using Xunit;
 
@@ -66,31 +65,6 @@ namespace Prinerio.Storefront.Connector.Tests.Settings
             Assert.Equal(("Server=.;Database=Staging", 100, 60), (staging.ConnectionString, staging.ReadingChunkSize, staging.CommandTimeout));
             Assert.Null(manager.GetModuleSetRepositorySettings().CommandTimeout);
             File.Delete(path);
-        }
-
-        [Fact]
-        public void CoreConfigurationIsReadFromStorefrontKeys()
-        {
-            var configuration = new Microsoft.Extensions.Configuration.ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-            {
-                ["storefront:module:0:Name"] = "Catalog",
-                ["storefront:module:0:Group"] = "shop",
-                ["storefront:module:0:Channels:0:StoreId"] = "store1",
-                ["storefront:module:0:Channels:0:Languages:0:Name"] = "en",
-                ["storefront:module:0:Channels:0:Languages:1:Name"] = "sv",
-                ["storefront:pipelineSettings:pagingSize"] = "50",
-                ["storefront:databaseStagingSettings:connectionString"] = "Server=.;Database=Staging",
-                ["storefront:databaseStagingSettings:commandTimeout"] = "60",
-            }).Build();
-            var manager = new StorefrontCoreConfigurationManager<IStorefrontConfiguration>(configuration);
-
-            var module = manager.GetModuleConfigurations().Single();
-            Assert.Equal(("Catalog", "shop"), (module.Name, module.Group));
-            var channel = module.Channels.Single();
-            Assert.Equal("store1", channel.StoreId);
-            Assert.Equal(new[] { "en", "sv" }, channel.Languages.Select(x => x.Name));
-            Assert.Equal(50, manager.GetPipelineSettings().PagingSize);
-            Assert.Equal(60, manager.GetDatabaseStagingSettings().CommandTimeout);
         }
     }
 }

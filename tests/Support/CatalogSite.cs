@@ -81,9 +81,13 @@ namespace Prinerio.Storefront.Connector.Tests.Support
             }
         }
 
-        private class SiteBootstrapper : CatalogBootstrapper
+        public class SiteBootstrapper : CatalogBootstrapper
         {
-            private readonly CatalogSite _site = Current;
+            private readonly CatalogSite _site;
+
+            public SiteBootstrapper() : this(Current) { }
+
+            public SiteBootstrapper(CatalogSite site) => _site = site;
 
             protected override void RegisterExternalDependenciesInGlobalContainer(ConfigurationExpression configuration)
             {

@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using Prinerio.Storefront.Connector.Common.Staging;
 using Prinerio.Storefront.Connector.Settings;
-using Prinerio.Storefront.Connector.Staging;
 using Xunit;
 
 namespace Prinerio.Storefront.Connector.Tests.Staging

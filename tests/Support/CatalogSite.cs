@@ -25,12 +25,13 @@ namespace Prinerio.Storefront.Connector.Tests.Support
     {
         public const string StoreId = "store1";
 
-        public CatalogSite()
+        public CatalogSite(Func<string, string> configure = null)
         {
             Directory = Path.Combine(Path.GetTempPath(), "storefront-" + Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(Path.Combine(Directory, "media"));
             var configPath = Path.Combine(Directory, "web.config");
             var template = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Support", "storefront.config"));
+            template = configure?.Invoke(template) ?? template;
             File.WriteAllText(configPath, template.Replace("{dir}", Directory));
             Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = configPath }, ConfigurationUserLevel.None);
 

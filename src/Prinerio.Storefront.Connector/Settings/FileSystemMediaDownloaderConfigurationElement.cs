@@ -23,7 +23,7 @@ namespace Prinerio.Storefront.Connector.Settings
         [ConfigurationProperty(StoreIdFieldName)]
         public string StoreId
         {
-            get { return this[StoreIdFieldName] as string; }
+            get { return string.IsNullOrEmpty(this[StoreIdFieldName] as string) ? null : (string)this[StoreIdFieldName]; }
         }
     }
 }

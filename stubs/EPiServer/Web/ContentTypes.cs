@@ -82,7 +82,7 @@ namespace EPiServer.Web
     {
         private readonly ConcurrentDictionary<string, Type> _found = new ConcurrentDictionary<string, Type>();
 
-        /// <summary>The first non-abstract MediaData type of the loaded assemblies whose [MediaDescriptor] lists the extension; null if none.</summary>
+        /// <summary>The first non-abstract MediaData type of the loaded assemblies (those referencing this stand-in) whose [MediaDescriptor] lists the extension; null if none.</summary>
         public virtual Type GetFirstMatching(string extension)
         {
             var key = (extension ?? string.Empty).Trim().TrimStart('.').ToLowerInvariant();
@@ -90,7 +90,8 @@ namespace EPiServer.Web
             {
                 return type;
             }
-            type = AppDomain.CurrentDomain.GetAssemblies().Where(x => !x.IsDynamic).SelectMany(TypesOf)
+            var standIn = typeof(MediaData).Assembly.GetName().Name;
+            type = AppDomain.CurrentDomain.GetAssemblies().Where(x => !x.IsDynamic && x.GetReferencedAssemblies().Any(r => r.Name == standIn)).SelectMany(TypesOf)
                 .Where(x => typeof(MediaData).IsAssignableFrom(x) && !x.IsAbstract)
                 .OrderBy(x => x.FullName, StringComparer.Ordinal)
                 .FirstOrDefault(x => x.GetCustomAttribute<MediaDescriptorAttribute>()?.Extensions.Contains(key) == true);

@@ -95,8 +95,8 @@ namespace Prinerio.Storefront.Connector.Bootstrapper {
             context.ConfigurationExpression.For<IPropertyValueConverter>().Use<LongPropertyValueConverter>();
         }
         protected virtual void RegisterDownloaders(RegistrationContext context) {
-            context.ConfigurationExpression.For<IMediaDownloader>().Add<FileSystemMediaDownloader>();
             context.ConfigurationExpression.For<IMediaDownloader>().Add<HttpMediaDownloader>();
+            context.ConfigurationExpression.For<IMediaDownloader>().Add<FileSystemMediaDownloader>();
         }
         protected virtual void RegisterMediaStorage(RegistrationContext context) {
             context.ConfigurationExpression.For<IMediaStorage>().Use(x => GetMediaStorage(x));

@@ -4,8 +4,8 @@ namespace Prinerio.Storefront.Connector.Catalog
 {
     public interface ICategoryDto
     {
-        long RecordId { get; set; }
-        long ParentCategory { get; set; }
+        string RecordId { get; set; }
+        string ParentCategory { get; set; }
         string Name { get; set; }
         ICollection<PropertyDto> Properties { get; set; }
     }

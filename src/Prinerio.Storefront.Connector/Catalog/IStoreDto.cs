@@ -1,4 +1,4 @@
-namespace Prinerio.Storefront.Connector.Catalog
+namespace Prinerio.Storefront.Connector.Common.Catalog
 {
     public interface IStoreDto
     {

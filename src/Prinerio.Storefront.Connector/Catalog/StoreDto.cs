@@ -1,6 +1,7 @@
 namespace Prinerio.Storefront.Connector.Catalog
 {
-    using Prinerio.Storefront.Connector.Staging;
+    using Prinerio.Storefront.Connector.Common.Catalog;
+    using Prinerio.Storefront.Connector.Common.Staging;
 
     using Newtonsoft.Json;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Prinerio.Storefront.Connector.Common.Catalog;
 using Prinerio.Storefront.Connector.Diagnostics;
-using Prinerio.Storefront.Connector.Extensions;
 using EPiServer.Commerce.Catalog.ContentTypes;
 using EPiServer.Core;
 using Mediachase.Commerce.Catalog;

@@ -102,7 +102,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 
             VariationCategoryRelations(variationLinks, productToSave.VariationCategoryRelations.SelectMany(x => x.Value), relationsToAdd, relationsToRemove);
 
-            VariationProductRelations(relationsForProduct.OfType<ProductVariation>(), variationLinks, productLink, relationsToAdd, relationsToRemove);
+            VariationProductRelations(_relationRepository.GetChildren<ProductVariation>(productLink), variationLinks, productLink, relationsToAdd, relationsToRemove);
         }
 
         private static void VariationProductRelations(IEnumerable<ProductVariation> productVariationRelations, IEnumerable<ContentReference> variationLinks, ContentReference productLink,

@@ -1,10 +1,10 @@
-namespace Prinerio.Storefront.Connector.Catalog
+namespace Prinerio.Storefront.Connector.Common.Catalog
 {
     public interface IProductDeletionDto
     {
-        long RecordId { get; set; }
+        string RecordId { get; set; }
         string LanguageId { get; set; }
-        long CatalogId { get; set; }
+        string CatalogId { get; set; }
         string Tag { get; set; }
     }
 }

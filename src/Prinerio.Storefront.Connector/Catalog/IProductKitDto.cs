@@ -1,18 +1,17 @@
 using System.Collections.Generic;
 
-namespace Prinerio.Storefront.Connector.Catalog
+namespace Prinerio.Storefront.Connector.Common.Catalog
 {
     public interface IProductKitDto
     {
-        long RecordId { get; set; }
+        string RecordId { get; set; }
         string ProductKitName { get; set; }
-        long CategoryId { get; set; }
-        ICollection<PropertyDto> DefaultProductKitProperties { get; set; }
+        string CategoryId { get; set; }
+        IEnumerable<IPropertyDto> DefaultProductKitProperties { get; }
         string Language { get; set; }
-        IReadOnlyCollection<ProductKitGroup> ProductKitGroups { get; set; } 
-        ICollection<RelationDto> Relations { get; set; }
-        IDictionary<long, IEnumerable<long>> ProductKitToVariationMap { get; set; }
-        long CatalogId { get; set; }
-        ICollection<long> Categories { get; set; }
+        IReadOnlyCollection<IProductKitGroup> ProductKitGroups { get; } 
+        IDictionary<string, IEnumerable<string>> ProductKitToVariationMap { get; set; }
+        string CatalogId { get; set; }
+        ICollection<string> Categories { get; set; }
     }
 }

@@ -1,10 +1,11 @@
 using System.Collections.Generic;
+using Prinerio.Storefront.Connector.Catalog;
 
-namespace Prinerio.Storefront.Connector.Catalog
+namespace Prinerio.Storefront.Connector.Common.Catalog
 {
     public interface IRelatedProductDto
     {
-        long RecordId { get; set; }
+        string RecordId { get; set; }
         ICollection<RelationDto> ProductRelations { get; set; }
     }
 }

@@ -2,9 +2,11 @@ namespace Prinerio.Storefront.Connector.Catalog
 {
     using System.Collections.Generic;
 
-    public class ProductKitGroup
+    using Prinerio.Storefront.Connector.Common.Catalog;
+
+    public class ProductKitGroup : IProductKitGroup
     {
-        public ICollection<long> RecordIds { get; set; }
+        public ICollection<string> RecordIds { get; set; }
 
         public string GroupName { get; set; }
     }

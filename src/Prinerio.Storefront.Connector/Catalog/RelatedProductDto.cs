@@ -2,13 +2,14 @@ namespace Prinerio.Storefront.Connector.Catalog
 {
     using System.Collections.Generic;
 
-    using Prinerio.Storefront.Connector.Staging;
+    using Prinerio.Storefront.Connector.Common.Catalog;
+    using Prinerio.Storefront.Connector.Common.Staging;
 
     using Newtonsoft.Json;
 
     public class RelatedProductDto : IRelatedProductDto, IStageable
     {
-        public long RecordId { get; set; }
+        public string RecordId { get; set; }
 
         public ICollection<RelationDto> ProductRelations { get; set; }
 

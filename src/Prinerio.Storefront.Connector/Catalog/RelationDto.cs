@@ -4,6 +4,6 @@ namespace Prinerio.Storefront.Connector.Catalog
     {
         public string RelationName { get; set; }
 
-        public long RelatedProductRecordId { get; set; }
+        public string RelatedProductRecordId { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using EPiServer.Commerce.Catalog.ContentTypes;
+using Prinerio.Storefront.Connector.Catalog;
 using StructureMap;
 
 namespace Prinerio.Storefront.Connector.Bootstrapper
@@ -13,6 +15,27 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
         {
             moduleRegistration.Register(ImportModules.Catalog, importer =>
             {
+
+                importer.AddMultiLanguagePipelineTask<ProductKitDto, ProductKitToSave<CatalogBundle>>(t =>
+                {
+                    t.Name("Product kits");
+                    t.UseReader<ProductKitReader<ProductKitDto>>();
+                    t.UseTransformer<ProductKitTransformer<ProductKitDto, CatalogBundle>>();
+                    t.AddPatcher<ProductKitParentCategoryPatcher<ProductKitDto, CatalogBundle, NodeContent>>();
+                    t.AddPatcher<ProductKitDisplayNamePatcher<ProductKitDto, CatalogBundle>>();
+                    t.AddPatcher<ProductKitAutoMappingPatcher<ProductKitDto, CatalogBundle>>();
+                    t.AddPatcher<ProductKitMatrixPatcher<ProductKitDto, CatalogBundle>>();
+                    t.UseWriter<ProductKitWriter<ProductKitDto, CatalogBundle>>();
+                });
+
+                importer.AddPipelineTask<RelatedProductDto, RelatedProductToSave>(t =>
+                {
+                    t.Name("Related products");
+                    t.UseReader<RelatedProductReader>();
+                    t.UseTransformer<RelatedProductTransformer<RelatedProductDto>>();
+                    t.UseWriter<RelatedProductWriter<RelatedProductDto>>();
+                });
+
             });
         }
 

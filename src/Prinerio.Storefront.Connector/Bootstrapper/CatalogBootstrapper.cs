@@ -104,6 +104,27 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
                     t.AddStep<ProductStagingCleanupStep>("Products");
                 });
 
+
+                importer.AddMultiLanguagePipelineTask<ProductKitDto, ProductKitToSave<CatalogBundle>>(t =>
+                {
+                    t.Name("Product kits");
+                    t.UseReader<ProductKitReader<ProductKitDto>>();
+                    t.UseTransformer<ProductKitTransformer<ProductKitDto, CatalogBundle>>();
+                    t.AddPatcher<ProductKitParentCategoryPatcher<ProductKitDto, CatalogBundle, NodeContent>>();
+                    t.AddPatcher<ProductKitDisplayNamePatcher<ProductKitDto, CatalogBundle>>();
+                    t.AddPatcher<ProductKitAutoMappingPatcher<ProductKitDto, CatalogBundle>>();
+                    t.AddPatcher<ProductKitMatrixPatcher<ProductKitDto, CatalogBundle>>();
+                    t.UseWriter<ProductKitWriter<ProductKitDto, CatalogBundle>>();
+                });
+
+                importer.AddPipelineTask<RelatedProductDto, RelatedProductToSave>(t =>
+                {
+                    t.Name("Related products");
+                    t.UseReader<RelatedProductReader>();
+                    t.UseTransformer<RelatedProductTransformer<RelatedProductDto>>();
+                    t.UseWriter<RelatedProductWriter<RelatedProductDto>>();
+                });
+
             });
         }
 

@@ -34,6 +34,7 @@ namespace Prinerio.Storefront.Connector.Tests.Support
             File.WriteAllText(configPath, template.Replace("{dir}", Directory));
             Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = configPath }, ConfigurationUserLevel.None);
 
+            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Configured = true;
             Container = new Container(c => Store = StandIn.Register(c));
             ServiceLocator.SetLocator(new StructureMapServiceLocator(Container));
             Current = this;

@@ -16,6 +16,11 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
     {
         private readonly ProjectDependencyRegistrations _projectDependencyRegistrations = new ProjectDependencyRegistrations();
 
+        public CatalogBootstrapper()
+        {
+            _projectDependencyRegistrations.AddRegistration(new ProjectDependencyRegistration());
+        }
+
         protected override void RegisterModules(ModuleRegistration moduleRegistration)
         {
             moduleRegistration.Register(ImportModules.Catalog, importer =>

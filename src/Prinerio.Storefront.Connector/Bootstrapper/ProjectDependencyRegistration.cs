@@ -7,6 +7,7 @@ using StructureMap;
 using Prinerio.Storefront.Connector.Bootstrapper;
 using Prinerio.Storefront.Connector.Catalog;
 using Prinerio.Storefront.Connector.Common;
+using Prinerio.Storefront.Connector.Common.ChangeTrackings;
 using Prinerio.Storefront.Connector.Common.Settings;
 using Prinerio.Storefront.Connector.Diagnostics;
 using Prinerio.Storefront.Connector.Licensing;

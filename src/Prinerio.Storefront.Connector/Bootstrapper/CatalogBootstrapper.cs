@@ -3,6 +3,8 @@ using EPiServer.Commerce.Catalog.ContentTypes;
 using EPiServer.Core;
 using Prinerio.Storefront.Connector.Catalog;
 using Prinerio.Storefront.Connector.Staging;
+using Prinerio.Storefront.Connector.Cleanup;
+using Prinerio.Storefront.Connector.Images;
 using StructureMap;
 
 namespace Prinerio.Storefront.Connector.Bootstrapper
@@ -69,6 +71,126 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
                     t.UseTransformer<CategoryNodeDeletionTransformer<CategoryNodeDeletionDto, NodeContent>>();
                     t.UseWriter<CategoryNodeDeletionWriter<CategoryNodeDeletionDto>>();
                     t.AddReporter<StagingReporter<CategoryNodeDeletionDto, ContentReference>>();
+                });
+
+
+                importer.AddMultiLanguagePipelineTask<ProductDto, ProductToSave<ProductContent, VariationContent>>(t =>
+                {
+                    t.Name("Products");
+                    t.UseReader<ProductReader<ProductDto>>();
+                    t.AddValidator<ProductNameValidator<ProductDto>>();
+                    t.UseTransformer<ProductTransformer<ProductDto, ProductContent, VariationContent>>();
+                    t.AddPatcher<ProductNamePatcher<ProductDto, ProductContent, VariationContent>>();
+                    t.AddPatcher<ProductParentCategoryPatcher<ProductDto, ProductContent, VariationContent, NodeContent>>();
+                    t.AddPatcher<VariationNamePatcher<ProductDto, ProductContent, VariationContent>>();
+                    t.AddPatcher<VariationDimensionPatcher<ProductDto, ProductContent, VariationContent>>();
+                    t.AddPatcher<ProductAutoMappingPatcher<ProductDto, ProductContent, VariationContent>>();
+                    t.AddPatcher<VariationAutoMappingPatcher<ProductDto, ProductContent, VariationContent>>();
+                    t.UseWriter<ProductWriter<ProductDto, ProductContent, VariationContent>>();
+                    t.AddReporter<StagingReporter<ProductDto, ProductToSave<ProductContent, VariationContent>>>();
+                });
+
+                importer.AddPipelineTask<ProductDeletionDto, EntityToDelete<ProductContent, VariationContent>>(t =>
+                {
+                    t.Name("Product deletions");
+                    t.UseReader<ProductDeletionReader<ProductDeletionDto>>();
+                    t.UseTransformer<ProductDeletionTransformer<ProductDeletionDto, ProductContent, VariationContent>>();
+                    t.UseWriter<ProductDeletionWriter<ProductDeletionDto, ProductContent, VariationContent>>();
+                    t.AddReporter<StagingReporter<ProductDeletionDto, EntityToDelete<ProductContent, VariationContent>>>();
+                });
+                importer.AddStepTask(t =>
+                {
+                    t.Name("Product staging cleanup");
+                    t.AddStep<ProductDeletionStagingCleanupStep>("Product deletions");
+                    t.AddStep<ProductStagingCleanupStep>("Products");
+                });
+
+
+                importer.AddMultiLanguagePipelineTask<ProductKitDto, ProductKitToSave<CatalogBundle>>(t =>
+                {
+                    t.Name("Product kits");
+                    t.UseReader<ProductKitReader<ProductKitDto>>();
+                    t.UseTransformer<ProductKitTransformer<ProductKitDto, CatalogBundle>>();
+                    t.AddPatcher<ProductKitParentCategoryPatcher<ProductKitDto, CatalogBundle, NodeContent>>();
+                    t.AddPatcher<ProductKitDisplayNamePatcher<ProductKitDto, CatalogBundle>>();
+                    t.AddPatcher<ProductKitAutoMappingPatcher<ProductKitDto, CatalogBundle>>();
+                    t.AddPatcher<ProductKitMatrixPatcher<ProductKitDto, CatalogBundle>>();
+                    t.UseWriter<ProductKitWriter<ProductKitDto, CatalogBundle>>();
+                });
+
+                importer.AddPipelineTask<RelatedProductDto, RelatedProductToSave>(t =>
+                {
+                    t.Name("Related products");
+                    t.UseReader<RelatedProductReader>();
+                    t.UseTransformer<RelatedProductTransformer<RelatedProductDto>>();
+                    t.UseWriter<RelatedProductWriter<RelatedProductDto>>();
+                });
+
+
+                importer.AddStepTask(t =>
+                {
+                    t.Name("Media tree");
+                    t.AddStep<MediaTreeSyncStep>("Synchronize media tree");
+                });
+                importer.AddPipelineTask<EntryMediaDto, EntryMediaToSave<ProductContent, CatalogMedia>>(t =>
+                {
+                    t.Name("Product media");
+                    t.UseReader<ProductMediaReader<EntryMediaDto>>();
+                    t.UseTransformer<ProductMediaTransformer<EntryMediaDto, ProductContent, CatalogMedia>>();
+                    t.AddPatcher<MediaNamePatcher<EntryMediaDto, ProductContent, CatalogMedia>>();
+                    t.UseWriter<MediaWriter<EntryMediaDto, ProductContent, CatalogMedia>>();
+                    t.AddReporter<StagingReporter<EntryMediaDto, EntryMediaToSave<ProductContent, CatalogMedia>>>();
+                });
+                importer.AddPipelineTask<EntryMediaDto, EntryMediaToSave<VariationContent, CatalogMedia>>(t =>
+                {
+                    t.Name("Variation media");
+                    t.UseReader<VariationMediaReader<EntryMediaDto>>();
+                    t.UseTransformer<VariationMediaTransformer<EntryMediaDto, VariationContent, CatalogMedia>>();
+                    t.AddPatcher<MediaNamePatcher<EntryMediaDto, VariationContent, CatalogMedia>>();
+                    t.UseWriter<MediaWriter<EntryMediaDto, VariationContent, CatalogMedia>>();
+                    t.AddReporter<StagingReporter<EntryMediaDto, EntryMediaToSave<VariationContent, CatalogMedia>>>();
+                });
+                importer.AddPipelineTask<EntryMediaDto, EntryMediaToSave<CatalogBundle, CatalogMedia>>(t =>
+                {
+                    t.Name("Product kit media");
+                    t.UseReader<ProductKitMediaReader<EntryMediaDto>>();
+                    t.UseTransformer<ProductKitMediaTransformer<EntryMediaDto, CatalogBundle, CatalogMedia>>();
+                    t.AddPatcher<MediaNamePatcher<EntryMediaDto, CatalogBundle, CatalogMedia>>();
+                    t.UseWriter<MediaWriter<EntryMediaDto, CatalogBundle, CatalogMedia>>();
+                    t.AddReporter<StagingReporter<EntryMediaDto, EntryMediaToSave<CatalogBundle, CatalogMedia>>>();
+                });
+                importer.AddPipelineTask<EntryMediaDto, EntryMediaToSave<NodeContent, CatalogMedia>>(t =>
+                {
+                    t.Name("Category media");
+                    t.UseReader<CategoryMediaReader<EntryMediaDto>>();
+                    t.UseTransformer<CategoryMediaTransformer<EntryMediaDto, NodeContent, CatalogMedia>>();
+                    t.AddPatcher<MediaNamePatcher<EntryMediaDto, NodeContent, CatalogMedia>>();
+                    t.UseWriter<CategoryMediaWriter<EntryMediaDto, NodeContent, CatalogMedia>>();
+                    t.AddReporter<StagingReporter<EntryMediaDto, EntryMediaToSave<NodeContent, CatalogMedia>>>();
+                });
+                importer.AddMultiLanguagePipelineTask<MediaDeletionDto, MediaToDelete<ProductContent>>(t =>
+                {
+                    t.Name("Product media deletions");
+                    t.UseReader<ProductMediaDeletionReader<MediaDeletionDto>>();
+                    t.UseTransformer<ProductMediaDeletionTransformer<MediaDeletionDto, ProductContent, CatalogMedia>>();
+                    t.UseWriter<MediaDeletionWriter<MediaDeletionDto, ProductContent>>();
+                    t.AddReporter<StagingReporter<MediaDeletionDto, MediaToDelete<ProductContent>>>();
+                });
+                importer.AddMultiLanguagePipelineTask<MediaDeletionDto, MediaToDelete<VariationContent>>(t =>
+                {
+                    t.Name("Variation media deletions");
+                    t.UseReader<VariationMediaDeletionReader<MediaDeletionDto>>();
+                    t.UseTransformer<VariationMediaDeletionTransformer<MediaDeletionDto, VariationContent, CatalogMedia>>();
+                    t.UseWriter<MediaDeletionWriter<MediaDeletionDto, VariationContent>>();
+                    t.AddReporter<StagingReporter<MediaDeletionDto, MediaToDelete<VariationContent>>>();
+                });
+                importer.AddMultiLanguagePipelineTask<MediaDeletionDto, MediaToDelete<NodeContent>>(t =>
+                {
+                    t.Name("Category media deletions");
+                    t.UseReader<CategoryMediaDeletionReader<MediaDeletionDto>>();
+                    t.UseTransformer<CategoryMediaDeletionTransformer<MediaDeletionDto, NodeContent, CatalogMedia>>();
+                    t.UseWriter<MediaDeletionWriter<MediaDeletionDto, NodeContent>>();
+                    t.AddReporter<StagingReporter<MediaDeletionDto, MediaToDelete<NodeContent>>>();
                 });
 
             });

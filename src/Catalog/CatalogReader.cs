@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Prinerio.Storefront.Connector.Diagnostics;
-using Prinerio.Storefront.Connector.Staging;
+using Prinerio.Storefront.Connector.Common.Staging;
 
 
 namespace Prinerio.Storefront.Connector.Catalog

@@ -1,4 +1,4 @@
-using Prinerio.Storefront.Connector.Staging;
+using Prinerio.Storefront.Connector.Common.Staging;
 using Newtonsoft.Json;
 
 namespace Prinerio.Storefront.Connector.Catalog

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Prinerio.Storefront.Connector.Diagnostics;
-using Prinerio.Storefront.Connector.Extensions;
 using EPiServer;
 using EPiServer.Commerce.Catalog.ContentTypes;
 using EPiServer.Core;
@@ -58,7 +57,7 @@ namespace Prinerio.Storefront.Connector.Catalog
                         .Select(c => c.ContentLink)
                         .ToArray();
 
-                    return TransformedItem.Create(set, contentRefsToDelete);
+                    return TransformedItem.Create(set, (IReadOnlyCollection<ContentReference>)contentRefsToDelete);
                 });
             }
         }

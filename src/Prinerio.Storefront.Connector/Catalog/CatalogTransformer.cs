@@ -71,7 +71,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 
 		private TransformedItem<OnlineChannelDto, T> TransformItem(IReadOnlyDictionary<string, T> nodes, OnlineChannelDto onlineChannel, ContentReference rootLink)
 		{
-			var code = _catalogCodeResolver.ResolveCode(onlineChannel.RecordId);
+			var code = _catalogCodeResolver.ResolveCode(onlineChannel.RecordId.ToString());
 
 			T existingNode;
 			if (nodes.TryGetValue(code, out existingNode))

@@ -1,5 +1,4 @@
 using Prinerio.Storefront.Connector.Diagnostics;
-using Prinerio.Storefront.Connector.Extensions;
 using EPiServer.Commerce.Catalog.ContentTypes;
 using EPiServer.Core;
 using System;

@@ -116,6 +116,7 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
                     t.AddPatcher<ProductKitAutoMappingPatcher<ProductKitDto, CatalogBundle>>();
                     t.AddPatcher<ProductKitMatrixPatcher<ProductKitDto, CatalogBundle>>();
                     t.UseWriter<ProductKitWriter<ProductKitDto, CatalogBundle>>();
+                    t.AddReporter<StagingReporter<ProductKitDto, ProductKitToSave<CatalogBundle>>>();
                 });
 
                 importer.AddPipelineTask<RelatedProductDto, RelatedProductToSave>(t =>
@@ -124,6 +125,7 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
                     t.UseReader<RelatedProductReader>();
                     t.UseTransformer<RelatedProductTransformer<RelatedProductDto>>();
                     t.UseWriter<RelatedProductWriter<RelatedProductDto>>();
+                    t.AddReporter<StagingReporter<RelatedProductDto, RelatedProductToSave>>();
                 });
 
 

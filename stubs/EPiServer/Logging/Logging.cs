@@ -39,7 +39,12 @@ namespace EPiServer.Logging
 
     internal class Log4netLogManager : ILogManager
     {
-        public ILogger GetLogger(string name) => new Log4netLogger(log4net.LogManager.GetLogger(typeof(Log4netLogManager).Assembly, name));
+        // EPiServer configures log4net as the site starts: without it log4net drops every line.
+        public ILogger GetLogger(string name)
+        {
+            log4net.LogManager.GetRepository(typeof(Log4netLogManager).Assembly).Configured = true;
+            return new Log4netLogger(log4net.LogManager.GetLogger(typeof(Log4netLogManager).Assembly, name));
+        }
     }
 
     internal class Log4netLogger : ILogger

@@ -9,11 +9,8 @@ using System.Threading.Tasks;
 using EPiServer;
 using EPiServer.Commerce.Catalog.ContentTypes;
 using EPiServer.Core;
-using EPiServer.DataAccess;
-using EPiServer.Security;
 using EPiServer.Web;
 using Mediachase.Commerce.Catalog;
-using Prinerio.Storefront.Connector.Catalog;
 using Prinerio.Storefront.Connector.Common.Staging;
 using Prinerio.Storefront.Connector.Images;
 using Prinerio.Storefront.Connector.Tests.Support;
@@ -38,10 +35,9 @@ namespace Prinerio.Storefront.Connector.Tests.Media
 
             site.Run();
 
-            var entry = Entry(site, recordId);
-            var link = entry.CommerceMediaCollection.Single();
+            var link = Entry(site, recordId).CommerceMediaCollection.Single();
             Assert.Equal(new[] { "image", "gallery" }, new[] { link.AssetType, link.GroupName });
-            var media = site.Get<IContentLoader>().Get<CatalogMedia>(link.AssetLink);
+            var media = Media(site, link.AssetLink);
             Assert.Equal(new[] { "front.jpg", "front.jpg" }, new[] { media.Name, media.SourceUrl });
             Assert.Equal(Folder(site, CatalogSite.StoreId, "Shoes"), media.ParentLink);
             Assert.Equal("front", Bytes(media));
@@ -52,15 +48,12 @@ namespace Prinerio.Storefront.Connector.Tests.Media
         public void MediaTreeMirrorsTheCategoryTreeUnderTheChannelsFolderInTheGlobalAssets()
         {
             var site = SiteWithEntries();
-            Save(site, new NodeContent { Name = "Boots", Code = "boots_store1", ParentLink = site.Get<ReferenceConverter>().GetContentLink("shoes_store1") });
 
             site.Run();
 
             var folders = site.Get<IContentLoader>();
-            var channelFolder = folders.GetChildren<ContentFolder>(SiteDefinition.Current.GlobalAssetsRoot).Single(x => x.Name == CatalogSite.StoreId);
-            var shoesFolder = folders.GetChildren<ContentFolder>(channelFolder.ContentLink).Single();
-            Assert.Equal("Shoes", shoesFolder.Name);
-            Assert.Equal("Boots", folders.GetChildren<ContentFolder>(shoesFolder.ContentLink).Single().Name);
+            Assert.Equal(new[] { "Shoes" }, folders.GetChildren<ContentFolder>(Folder(site, CatalogSite.StoreId)).Select(x => x.Name));
+            Assert.Equal(new[] { "Boots" }, folders.GetChildren<ContentFolder>(Folder(site, CatalogSite.StoreId, "Shoes")).Select(x => x.Name));
         }
 
         [Fact]
@@ -201,20 +194,19 @@ namespace Prinerio.Storefront.Connector.Tests.Media
             }
         }
 
-        // The channel's catalog with a category that holds a product, a variation and a product kit, as the entry tasks leave them.
+        // Staged entries that the run imports before the media: the channel's catalog, categories, a product with a variation, a product kit.
         private static CatalogSite SiteWithEntries(Func<string, string> configure = null)
         {
             var site = new CatalogSite(configure);
-            var catalog = Save(site, new CatalogContent { Name = CatalogSite.StoreId, ParentLink = site.Get<ReferenceConverter>().GetRootLink() });
-            var shoes = Save(site, new NodeContent { Name = "Shoes", Code = "shoes_store1", ParentLink = catalog });
-            Save(site, new ProductContent { Name = "Boot", Code = "boot_store1", ParentLink = shoes });
-            Save(site, new VariationContent { Name = "Boot 42", Code = "boot-42_store1", ParentLink = shoes });
-            Save(site, new CatalogBundle { Name = "Kit", Code = "kit_store1", ParentLink = shoes });
+            site.Stage(StagingType.Store, "store", "{ 'RecordId': 'store1', 'Name': 'Store one' }");
+            site.Stage(StagingType.Category, "tree", "{ 'Categories': [{ 'RecordId': 'shoes', 'ParentCategory': null, 'Name': 'Shoes', 'Properties': [] }," +
+                "{ 'RecordId': 'boots', 'ParentCategory': 'shoes', 'Name': 'Boots', 'Properties': [] }] }", "en");
+            site.Stage(StagingType.Product, "boot", "{ 'RecordId': 'boot', 'ProductName': 'Boot', 'CategoryId': 'shoes', 'Categories': ['shoes'], 'DefaultProductProperties': [], " +
+                "'Relations': [], 'Variations': [{ 'DistinctProductVariantId': 'boot-42', 'DefaultProductVariationProperties': [] }] }", "en");
+            site.Stage(StagingType.ProductKit, "kit", "{ 'RecordId': 'kit', 'ProductKitName': 'Kit', 'CategoryId': 'shoes', 'Categories': [], 'DefaultProductKitProperties': [], " +
+                "'ProductKitGroups': [{ 'GroupName': 'Boot', 'RecordIds': ['boot-42'] }], 'ProductKitToVariationMap': {}, 'Relations': [] }", "en");
             return site;
         }
-
-        private static ContentReference Save(CatalogSite site, IContent content) =>
-            site.Get<IContentRepository>().Save(content, SaveAction.Publish, AccessLevel.NoAccess);
 
         private static void StageMedia(CatalogSite site, StagingType type, string recordId, bool partial, params string[] urls)
         {
@@ -274,6 +266,10 @@ namespace Prinerio.Storefront.Connector.Tests.Media
                     tests = tests.Parent ?? throw new InvalidOperationException("tests/Azurite not found");
                 }
                 var main = Path.Combine(tests.FullName, "Azurite", "node_modules", "azurite", "dist", "src", "blob", "main.js");
+                if (!File.Exists(main))
+                {
+                    throw new InvalidOperationException("Azurite is not installed: npm ci --prefix tests/Azurite");
+                }
                 var location = Path.Combine(Path.GetTempPath(), "azurite-" + Guid.NewGuid().ToString("N"));
                 _process = Process.Start(new ProcessStartInfo("node", $"\"{main}\" --blobHost 127.0.0.1 --blobPort 10000 --location \"{location}\" --skipApiVersionCheck --loose")
                 {

@@ -120,8 +120,8 @@ namespace Prinerio.Storefront.Connector
 
         private void RegisterDownloaders(RegistrationContext context)
         {
-            context.ConfigurationExpression.For<IMediaDownloader>().Add<FileSystemMediaDownloader>();
             context.ConfigurationExpression.For<IMediaDownloader>().Add<HttpMediaDownloader>();
+            context.ConfigurationExpression.For<IMediaDownloader>().Add<FileSystemMediaDownloader>();
         }
 
         private void RegisterMediaStorage(RegistrationContext context)

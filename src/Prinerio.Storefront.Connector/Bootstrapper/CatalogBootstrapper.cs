@@ -193,6 +193,23 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
                     t.AddReporter<StagingReporter<MediaDeletionDto, MediaToDelete<NodeContent>>>();
                 });
 
+                importer.AddPipelineTask<PriceSetDto, PricesToSave>(t =>
+                {
+                    t.Name("Prices");
+                    t.UseReader<PriceReader<PriceSetDto>>();
+                    t.UseTransformer<PriceTransformer<PriceSetDto>>();
+                    t.UseWriter<PriceWriter<PriceSetDto>>();
+                    t.AddReporter<StagingReporter<PriceSetDto, PricesToSave>>();
+                });
+                importer.AddPipelineTask<PriceDeletionDto, PriceToDelete>(t =>
+                {
+                    t.Name("Price deletions");
+                    t.UseReader<PriceDeletionReader<PriceDeletionDto>>();
+                    t.UseTransformer<PriceDeletionTransformer<PriceDeletionDto>>();
+                    t.UseWriter<PriceDeletionWriter<PriceDeletionDto>>();
+                    t.AddReporter<StagingReporter<PriceDeletionDto, PriceToDelete>>();
+                });
+
             });
         }
 

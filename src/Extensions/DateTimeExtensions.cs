@@ -6,7 +6,7 @@ namespace Prinerio.Storefront.Connector.Extensions
 	{
 		public static string ToPrettyElapsedString(this DateTime date)
 		{
-			return DateTime.Now.Subtract(date.ToLocalTime()).ToPrettyString();
+			return DateTime.Now.Subtract(date.ToLocalTime()).ToFriendlyString();
 		}
 	}
 }

@@ -81,5 +81,10 @@ namespace Prinerio.Storefront.Connector.Settings
         {
             return this._moduleSetRepositorySettings ?? (this._moduleSetRepositorySettings = this._section.ModuleSetRepositorySettings);
         }
+
+        public Common.Settings.IStagingApiSettings GetStagingApiSettings()
+        {
+            return this._section.StagingApiSettings;
+        }
     }
 }

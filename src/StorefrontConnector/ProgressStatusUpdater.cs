@@ -4,7 +4,7 @@ using System.Linq;
 using Prinerio.Storefront.Connector.Catalog;
 using Prinerio.Storefront.Connector.Diagnostics;
 using Prinerio.Storefront.Connector.Extensions;
-using Prinerio.Storefront.Connector.Staging;
+using Prinerio.Storefront.Connector.Common.Staging;
 
 namespace Prinerio.Storefront.Connector
 {
@@ -47,14 +47,14 @@ namespace Prinerio.Storefront.Connector
             profilingItem.MonitorStep(() =>
             {
 
-                IEnumerable<GroupedByChannel<long, IEnumerable<long>>> groupedByChannels =
+                IEnumerable<GroupedByChannel<string, IEnumerable<string>>> groupedByChannels =
                     results.Where(x => x.Type == StagingType.Product)
                         .Where(x => x.Language.Equals(language, StringComparison.OrdinalIgnoreCase))
                         .Select(x => _serializer.Deserialize<ProductDto>(x.Data))
                         .GroupBy(x => x.CatalogId)
-                        .Select(x => new GroupedByChannel<long, IEnumerable<long>>(x.Key, x.SelectMany(y => y.Variations).Select(z => z.DistinctProductVariantId)));
+                        .Select(x => new GroupedByChannel<string, IEnumerable<string>>(x.Key, x.SelectMany(y => y.Variations).Select(z => z.DistinctProductVariantId)));
 
-                foreach (GroupedByChannel<long, IEnumerable<long>> groupedByChannel in groupedByChannels)
+                foreach (GroupedByChannel<string, IEnumerable<string>> groupedByChannel in groupedByChannels)
                 {
                     _productListingRepository.StorePublishedIds(groupedByChannel.Group, language, groupedByChannel.Values);
                 }

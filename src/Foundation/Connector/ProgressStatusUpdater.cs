@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Prinerio.Storefront.Connector.Diagnostics;
 using Prinerio.Storefront.Connector.Extensions;
-using Prinerio.Storefront.Connector.Staging;
+using Prinerio.Storefront.Connector.Common.Staging;
 using Mediachase.Commerce.Framework.Distributed;
 
 namespace Prinerio.Storefront.Connector

@@ -64,7 +64,7 @@ namespace Prinerio.Storefront.Connector.Catalog
             var productsToDeleteBasedOnVariations = _profilingItem.Monitor(() => ProductsToDeleteBasedOnVariations(variations));
             products = products.Concat(LoadAllProducts(productsToDeleteBasedOnVariations)).ToArray();
             var productsByCode = products.Distinct(x => x.Code).ToDictionary(x => x.Code);
-            var variationsByCode = variations.ToDictionary(x => x.Code);
+            var variationsByCode = variations.Distinct(x => x.Code).ToDictionary(x => x.Code);
 
             foreach (var deletion in deletions)
             {

@@ -4,7 +4,7 @@ namespace Prinerio.Storefront.Connector.Catalog
     using System.Linq;
 
     using Prinerio.Storefront.Connector.Diagnostics;
-    using Prinerio.Storefront.Connector.Staging;
+    using Prinerio.Storefront.Connector.Common.Staging;
 
     public class ProductReader : IReader<ProductDto>
     {

@@ -16,6 +16,11 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
     {
         private readonly ProjectDependencyRegistrations _projectDependencyRegistrations = new ProjectDependencyRegistrations();
 
+        public CatalogBootstrapper()
+        {
+            _projectDependencyRegistrations.AddRegistration(new ProjectDependencyRegistration());
+        }
+
         protected override void RegisterModules(ModuleRegistration moduleRegistration)
         {
             moduleRegistration.Register(ImportModules.Catalog, importer =>
@@ -116,6 +121,7 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
                     t.AddPatcher<ProductKitAutoMappingPatcher<ProductKitDto, CatalogBundle>>();
                     t.AddPatcher<ProductKitMatrixPatcher<ProductKitDto, CatalogBundle>>();
                     t.UseWriter<ProductKitWriter<ProductKitDto, CatalogBundle>>();
+                    t.AddReporter<StagingReporter<ProductKitDto, ProductKitToSave<CatalogBundle>>>();
                 });
 
                 importer.AddPipelineTask<RelatedProductDto, RelatedProductToSave>(t =>
@@ -124,6 +130,7 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
                     t.UseReader<RelatedProductReader>();
                     t.UseTransformer<RelatedProductTransformer<RelatedProductDto>>();
                     t.UseWriter<RelatedProductWriter<RelatedProductDto>>();
+                    t.AddReporter<StagingReporter<RelatedProductDto, RelatedProductToSave>>();
                 });
 
 
@@ -191,6 +198,23 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
                     t.UseTransformer<CategoryMediaDeletionTransformer<MediaDeletionDto, NodeContent, CatalogMedia>>();
                     t.UseWriter<MediaDeletionWriter<MediaDeletionDto, NodeContent>>();
                     t.AddReporter<StagingReporter<MediaDeletionDto, MediaToDelete<NodeContent>>>();
+                });
+
+                importer.AddPipelineTask<PriceSetDto, PricesToSave>(t =>
+                {
+                    t.Name("Prices");
+                    t.UseReader<PriceReader<PriceSetDto>>();
+                    t.UseTransformer<PriceTransformer<PriceSetDto>>();
+                    t.UseWriter<PriceWriter<PriceSetDto>>();
+                    t.AddReporter<StagingReporter<PriceSetDto, PricesToSave>>();
+                });
+                importer.AddPipelineTask<PriceDeletionDto, PriceToDelete>(t =>
+                {
+                    t.Name("Price deletions");
+                    t.UseReader<PriceDeletionReader<PriceDeletionDto>>();
+                    t.UseTransformer<PriceDeletionTransformer<PriceDeletionDto>>();
+                    t.UseWriter<PriceDeletionWriter<PriceDeletionDto>>();
+                    t.AddReporter<StagingReporter<PriceDeletionDto, PriceToDelete>>();
                 });
 
             });

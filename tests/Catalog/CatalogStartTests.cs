@@ -27,5 +27,29 @@ namespace Prinerio.Storefront.Connector.Tests.Catalog
             site.Get<IStorefrontLoggerFactory>().ProfilingReportLogger.Information(report);
             Assert.Contains(report, File.ReadAllText(Path.Combine(site.Directory, "logs", "profiling.log")));
         }
+
+        [Fact]
+        public void CatalogModuleReadsTheCurrentSetAndMarksItProcessedWhenItsTasksAreDone()
+        {
+            var moduleSets = new ModuleSets();
+            var site = new CatalogSite { ModuleSets = moduleSets };
+            site.Stage(StagingType.Store, "store1", "{\"RecordId\":\"store1\",\"Name\":\"Store one\"}");
+
+            site.Run();
+
+            Assert.Equal(new[] { "current shop Catalog", "next shop", "processed shop 3 Catalog" }, moduleSets.Calls);
+        }
+
+        private class ModuleSets : IModuleSetRepository
+        {
+            public System.Collections.Generic.List<string> Calls { get; } = new System.Collections.Generic.List<string>();
+            public int GetCurrentSet(string group, string module) { Calls.Add($"current {group} {module}"); return 3; }
+            public int GetNextSet(string group) { Calls.Add($"next {group}"); return 4; }
+            public void MarkSetAsProcessed(string group, int set, string module) => Calls.Add($"processed {group} {set} {module}");
+            public void WriteNewSet(string group, int set) => Calls.Add($"new {group} {set}");
+            public int CreateSet(string group) => throw new System.NotSupportedException();
+            public void MarkSetAsReadyForProcessing(int set) => throw new System.NotSupportedException();
+            public bool TryGetCurrentSet(string group, string module, out int set) => throw new System.NotSupportedException();
+        }
     }
 }

@@ -48,6 +48,7 @@ namespace Prinerio.Storefront.Connector.Tests.Support
         public IContainer Container { get; }
         public InMemoryStore Store { get; private set; }
         public InMemoryStagingRepository Staging { get; } = new InMemoryStagingRepository();
+        public IModuleSetRepository ModuleSets { get; set; } = new NullModuleSetRepository();
 
         public T Get<T>() => Container.GetInstance<T>();
 
@@ -100,7 +101,7 @@ namespace Prinerio.Storefront.Connector.Tests.Support
             {
                 base.RegisterExternalDependenciesInModuleContainer(context);
                 context.ConfigurationExpression.For<IStagingRepository>().Use(_site.Staging);
-                context.ConfigurationExpression.For<IModuleSetRepository>().Use<NullModuleSetRepository>();
+                context.ConfigurationExpression.For<IModuleSetRepository>().Use(_site.ModuleSets);
             }
         }
     }

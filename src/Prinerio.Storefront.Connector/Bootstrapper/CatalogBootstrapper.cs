@@ -217,6 +217,11 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
                     t.AddReporter<StagingReporter<PriceDeletionDto, PriceToDelete>>();
                 });
 
+                importer.AddStepTask(t =>
+                {
+                    t.Name("Module set completion");
+                    t.AddStep<ModuleSetCompletionStep>("Mark the set as processed");
+                });
             });
         }
 

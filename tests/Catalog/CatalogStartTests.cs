@@ -16,7 +16,7 @@ namespace Prinerio.Storefront.Connector.Tests.Catalog
         public void CatalogModuleRunsEachTaskAndItsReportGoesToTheProfilingReportLog()
         {
             var site = new CatalogSite();
-            site.Stage(StagingType.Store, "store1", "{\"RecordId\":\"store1\",\"Name\":\"Store one\"}");
+            site.StageStore();
             var channel = site.Get<System.Collections.Generic.IReadOnlyCollection<IModuleConfiguration>>().Single().Channels.Single();
             var taskNames = site.Get<IStorefrontEngine>().GetModuleFactory(ImportModules.Catalog, channel).CreateTasks().Select(x => x.TaskName).ToList();
 
@@ -33,7 +33,7 @@ namespace Prinerio.Storefront.Connector.Tests.Catalog
         {
             var moduleSets = new ModuleSets();
             var site = new CatalogSite { ModuleSets = moduleSets };
-            site.Stage(StagingType.Store, "store1", "{\"RecordId\":\"store1\",\"Name\":\"Store one\"}");
+            site.StageStore();
 
             site.Run();
 

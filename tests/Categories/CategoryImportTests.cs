@@ -16,7 +16,7 @@ namespace Prinerio.Storefront.Connector.Tests.Categories
 
         public CategoryImportTests()
         {
-            _site.Stage(StagingType.Store, "store", "{ 'RecordId': 'store1', 'Name': 'Store one' }");
+            _site.StageStore();
         }
 
         private static string Node(string id, string parent, string name) =>

@@ -198,7 +198,7 @@ namespace Prinerio.Storefront.Connector.Tests.Media
         private static CatalogSite SiteWithEntries(Func<string, string> configure = null)
         {
             var site = new CatalogSite(configure);
-            site.Stage(StagingType.Store, "store", "{ 'RecordId': 'store1', 'Name': 'Store one' }");
+            site.StageStore();
             site.Stage(StagingType.Category, "tree", "{ 'Categories': [{ 'RecordId': 'shoes', 'ParentCategory': null, 'Name': 'Shoes', 'Properties': [] }," +
                 "{ 'RecordId': 'boots', 'ParentCategory': 'shoes', 'Name': 'Boots', 'Properties': [] }] }", "en");
             site.Stage(StagingType.Product, "boot", "{ 'RecordId': 'boot', 'ProductName': 'Boot', 'CategoryId': 'shoes', 'Categories': ['shoes'], 'DefaultProductProperties': [], " +

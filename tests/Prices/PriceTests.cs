@@ -16,7 +16,7 @@ namespace Prinerio.Storefront.Connector.Tests.Prices
 
         public PriceTests()
         {
-            _site.Stage(StagingType.Store, "store1", "{\"RecordId\":\"store1\",\"Name\":\"Store one\"}");
+            _site.StageStore();
             _site.Stage(StagingType.Product, "p1", "{\"RecordId\":\"p1\",\"ProductName\":\"Shirt\",\"CatalogId\":\"store1\",\"DefaultProductProperties\":[],\"Relations\":[],"
                 + "\"Variations\":[{\"DistinctProductVariantId\":\"v1\",\"ProductNumber\":\"n1\",\"DefaultProductVariationProperties\":[]}]}", language: "en");
         }

@@ -19,10 +19,8 @@ namespace Prinerio.Storefront.Connector.Tests.ProductKits
 
         public ProductKitImportTests()
         {
-            _site.Stage(StagingType.Store, "store", "{ 'RecordId': 'store1', 'Name': 'Store one' }");
-            _site.Stage(StagingType.Category, "tree", "{ 'Categories': [" +
-                "{ 'RecordId': 'A', 'ParentCategory': null, 'Name': 'Shirts', 'Properties': [] }," +
-                "{ 'RecordId': 'B', 'ParentCategory': null, 'Name': 'Sale', 'Properties': [] }] }", "en");
+            _site.StageStore();
+            _site.Stage(StagingType.Category, "tree", Products.ProductImportTests.ShirtsAndSale, "en");
             _site.Stage(StagingType.Product, "P1", Product("P1", "Shirt", "[]", "V1", "V2"), "en");
             _site.Stage(StagingType.Product, "P2", Product("P2", "Tie", "[]", "V3"), "en");
         }

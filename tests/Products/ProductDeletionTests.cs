@@ -19,7 +19,7 @@ namespace Prinerio.Storefront.Connector.Tests.Products
         [Fact]
         public void DeletionsDeleteProductsAndVariationsAndTheProductsLeftWithoutVariationsThenTheirStagingIsCleared()
         {
-            _site.Stage(StagingType.Store, "store", "{ 'RecordId': 'store1', 'Name': 'Store one' }");
+            _site.StageStore();
             _site.Stage(StagingType.Product, "P1", Product("P1", "Shirt", Variation("V1")), "en");
             _site.Stage(StagingType.Product, "P2", Product("P2", "Shoe", Variation("V3"), Variation("V4")), "en");
             _site.Stage(StagingType.Product, "P3", Product("P3", "Hat", Variation("V5"), Variation("V6")), "en");

@@ -16,11 +16,13 @@ namespace Prinerio.Storefront.Connector.Tests.Products
 
         public ProductImportTests()
         {
-            _site.Stage(StagingType.Store, "store", "{ 'RecordId': 'store1', 'Name': 'Store one' }");
-            _site.Stage(StagingType.Category, "tree", "{ 'Categories': [" +
-                "{ 'RecordId': 'A', 'ParentCategory': null, 'Name': 'Shirts', 'Properties': [] }," +
-                "{ 'RecordId': 'B', 'ParentCategory': null, 'Name': 'Sale', 'Properties': [] }] }", "en");
+            _site.StageStore();
+            _site.Stage(StagingType.Category, "tree", ShirtsAndSale, "en");
         }
+
+        internal const string ShirtsAndSale = "{ 'Categories': [" +
+            "{ 'RecordId': 'A', 'ParentCategory': null, 'Name': 'Shirts', 'Properties': [] }," +
+            "{ 'RecordId': 'B', 'ParentCategory': null, 'Name': 'Sale', 'Properties': [] }] }";
 
         internal static string Variation(string id, string color = null, string size = null) =>
             $"{{ 'DistinctProductVariantId': '{id}', 'Color': '{color}', 'Size': '{size}', 'DefaultProductVariationProperties': [] }}";

@@ -58,6 +58,9 @@ namespace Prinerio.Storefront.Connector.Tests.Support
             Staging.Save(new StagingDocument(key, json, type, StoreId, "shop", 1, language));
         }
 
+        /// <summary>Stages the channel's store: every other task imports into its catalog.</summary>
+        public void StageStore() => Stage(StagingType.Store, "store", "{ 'RecordId': 'store1', 'Name': 'Store one' }");
+
         /// <summary>Runs the Catalog module for the channel as StorefrontJobBase does after the licence check; returns the report.</summary>
         public string Run()
         {

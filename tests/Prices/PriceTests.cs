@@ -54,19 +54,25 @@ namespace Prinerio.Storefront.Connector.Tests.Prices
         }
 
         [Fact]
-        public void ChangedPricesAreUpdatedInPlaceUnchangedOnesAreNotWrittenAgain()
+        public void ChangedPricesAreUpdatedInPlaceEachQuantityTierTypeAndCurrencyOnItsOwn()
         {
-            StagePrices("prices-v1", "v1", false, "{\"PriceType\":\"AllCustomers\",\"Price\":12.5,\"MinQuantity\":1}", "{\"PriceType\":\"PriceGroup\",\"PriceCode\":\"VIP\",\"Price\":10}");
+            StagePrices("prices-v1", "v1", false, "{\"PriceType\":\"AllCustomers\",\"Price\":12.5,\"MinQuantity\":1}", "{\"PriceType\":\"AllCustomers\",\"Price\":11,\"MinQuantity\":5}",
+                "{\"PriceType\":\"AllCustomers\",\"Price\":100,\"MinQuantity\":1,\"Currency\":\"SEK\"}",
+                "{\"PriceType\":\"PriceGroup\",\"PriceCode\":\"VIP\",\"Price\":10}", "{\"PriceType\":\"Customer\",\"PriceCode\":\"VIP\",\"Price\":8}");
             _site.Run();
             var ids = Prices("v1").Select(x => x.PriceValueId).ToList();
-            StagePrices("prices-v12", "v1", false, "{\"PriceType\":\"AllCustomers\",\"Price\":12.5,\"MinQuantity\":5}", "{\"PriceType\":\"PriceGroup\",\"PriceCode\":\"VIP\",\"Price\":9}");
+            StagePrices("prices-v12", "v1", false, "{\"PriceType\":\"AllCustomers\",\"Price\":12.5,\"MinQuantity\":1}",
+                "{\"PriceType\":\"AllCustomers\",\"Price\":11,\"MinQuantity\":5,\"ValidUntil\":\"2026-03-01\"}",
+                "{\"PriceType\":\"AllCustomers\",\"Price\":100,\"MinQuantity\":1,\"Currency\":\"SEK\"}",
+                "{\"PriceType\":\"PriceGroup\",\"PriceCode\":\"VIP\",\"Price\":9}", "{\"PriceType\":\"Customer\",\"PriceCode\":\"VIP\",\"Price\":8}");
 
             _site.Run();
 
             var prices = Prices("v1");
             Assert.Equal(ids, prices.Select(x => x.PriceValueId));
-            Assert.Equal(1m, prices[0].MinQuantity);
-            Assert.Equal(9m, prices[1].UnitPrice.Amount);
+            Assert.Equal(new[] { "12.50 USD", "11.00 USD", "100.00 SEK", "9.00 USD", "8.00 USD" }, prices.Select(x => x.UnitPrice.ToString()));
+            Assert.Equal(new[] { 1m, 5m, 1m, 0m, 0m }, prices.Select(x => x.MinQuantity));
+            Assert.Equal(new DateTime?[] { null, new DateTime(2026, 3, 1), null, null, null }, prices.Select(x => x.ValidUntil));
         }
 
         [Fact]

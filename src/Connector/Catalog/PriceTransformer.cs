@@ -72,12 +72,15 @@ namespace Prinerio.Storefront.Connector.Catalog
 
         protected virtual bool IsPriceRuleMatching(IPriceDetailValue existingPrice, IPriceDetailValue newPrice)
         {
-            return existingPrice.CustomerPricing.PriceCode == newPrice.CustomerPricing.PriceCode;
+            return existingPrice.CustomerPricing.Equals(newPrice.CustomerPricing)
+                && existingPrice.MinQuantity == newPrice.MinQuantity
+                && existingPrice.UnitPrice.Currency == newPrice.UnitPrice.Currency;
         }
 
         protected virtual bool IsPriceUnchanged(IPriceDetailValue existingPrice, IPriceDetailValue newPrice)
         {
-            if (newPrice.UnitPrice != existingPrice.UnitPrice)
+            if (newPrice.UnitPrice != existingPrice.UnitPrice || newPrice.MinQuantity != existingPrice.MinQuantity
+                || newPrice.ValidFrom != existingPrice.ValidFrom || newPrice.ValidUntil != existingPrice.ValidUntil)
             {
                 return false;
             }

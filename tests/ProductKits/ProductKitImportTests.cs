@@ -64,6 +64,17 @@ namespace Prinerio.Storefront.Connector.Tests.ProductKits
         }
 
         [Fact]
+        public void ProductKitWhoseCategoryIsNotThereYetIsCreatedInTheStoresCatalog()
+        {
+            var catalogOf = _site.SaveOtherCatalog();
+            _site.Stage(StagingType.ProductKit, "K1", Kit("{ 'GroupName': 'Shirt', 'RecordIds': ['V1'] }").Replace("'CategoryId': 'A'", "'CategoryId': 'Z'"), "en");
+
+            _site.Run();
+
+            Assert.Equal("store1", catalogOf(Link("K1")));
+        }
+
+        [Fact]
         public void ProductKitWithAnUnknownEntryFails()
         {
             _site.Stage(StagingType.ProductKit, "K1", Kit("{ 'GroupName': 'Shirt', 'RecordIds': ['X'] }"), "en");

@@ -78,6 +78,17 @@ namespace Prinerio.Storefront.Connector.Tests.Products
         }
 
         [Fact]
+        public void AProductWhoseCategoryIsNotThereYetIsCreatedInTheStoresCatalog()
+        {
+            var catalogOf = _site.SaveOtherCatalog();
+            _site.Stage(StagingType.Product, "P1", Product("P1", "Shirt", Variation("V1")).Replace("'CategoryId': 'A'", "'CategoryId': 'Z'"), "en");
+
+            _site.Run();
+
+            Assert.Equal(("store1", "store1"), (catalogOf(Entry<ProductContent>("P1").ContentLink), catalogOf(Entry<VariationContent>("V1").ContentLink)));
+        }
+
+        [Fact]
         public void ASecondRunThatDropsAVariationUnlinksAndDeletesIt()
         {
             _site.Stage(StagingType.Product, "P1", Product("P1", "Shirt", Variation("V1", "Red"), Variation("V2", "Blue")), "en");

@@ -4,12 +4,17 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using EPiServer;
+using EPiServer.Commerce.Catalog.ContentTypes;
+using EPiServer.Core;
+using EPiServer.DataAccess;
+using EPiServer.Security;
 using EPiServer.ServiceLocation;
 using Prinerio.Storefront.Connector.Bootstrapper;
 using Prinerio.Storefront.Connector.Common.Staging;
 using Prinerio.Storefront.Connector.Diagnostics;
 using Prinerio.Storefront.Connector.Settings;
 using Prinerio.Storefront.Connector.Staging;
+using Mediachase.Commerce.Catalog;
 using StructureMap;
 using Xunit;
 
@@ -60,6 +65,16 @@ namespace Prinerio.Storefront.Connector.Tests.Support
 
         /// <summary>Stages the channel's store: every other task imports into its catalog.</summary>
         public void StageStore() => Stage(StagingType.Store, "store", "{ 'RecordId': 'store1', 'Name': 'Store one' }");
+
+        /// <summary>Saves the catalog of another store under the root, ahead of the channel's own; returns the catalog name of an entry.</summary>
+        public Func<ContentReference, string> SaveOtherCatalog()
+        {
+            var repository = Get<IContentRepository>();
+            var catalog = repository.GetDefault<CatalogContent>(Get<ReferenceConverter>().GetRootLink());
+            catalog.Name = "store0";
+            repository.Save(catalog, SaveAction.Publish, AccessLevel.NoAccess);
+            return entry => repository.Get<CatalogContent>(repository.Get<IContent>(entry).ParentLink).Name;
+        }
 
         /// <summary>Runs the Catalog module for the channel as StorefrontJobBase does after the licence check; returns the report.</summary>
         public string Run()

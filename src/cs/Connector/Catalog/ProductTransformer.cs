@@ -28,6 +28,8 @@ namespace Prinerio.Storefront.Connector.Catalog
         private readonly IPipelineSettings _pipelineSettings;
         private readonly ILanguageInformation _languageInformation;
         private readonly IVariationNameFormatter _variationNameFormatter;
+        private readonly IChannelConfiguration _channelConfiguration;
+        private readonly ICatalogCodeResolver _catalogCodeResolver;
 
         private CatalogContent _catalog;
         private ILanguageSelector _languageSelector;
@@ -42,7 +44,9 @@ namespace Prinerio.Storefront.Connector.Catalog
             LanguageSelectorFactory languageSelectorFactory,
             IPipelineSettings pipelineSettings,
             ILanguageInformation languageInformation,
-            IVariationNameFormatter variationNameFormatter)
+            IVariationNameFormatter variationNameFormatter,
+            IChannelConfiguration channelConfiguration,
+            ICatalogCodeResolver catalogCodeResolver)
         {
             this._referenceConverter = referenceConverter ?? throw new ArgumentNullException(nameof(referenceConverter));
             this._contentRepository = contentRepository ?? throw new ArgumentNullException(nameof(contentRepository));
@@ -53,6 +57,8 @@ namespace Prinerio.Storefront.Connector.Catalog
             this._pipelineSettings = pipelineSettings ?? throw new ArgumentNullException(nameof(pipelineSettings));
             this._languageInformation = languageInformation ?? throw new ArgumentNullException(nameof(languageInformation));
             this._variationNameFormatter = variationNameFormatter ?? throw new ArgumentNullException(nameof(variationNameFormatter));
+            this._channelConfiguration = channelConfiguration ?? throw new ArgumentNullException(nameof(channelConfiguration));
+            this._catalogCodeResolver = catalogCodeResolver ?? throw new ArgumentNullException(nameof(catalogCodeResolver));
         }
 
         protected virtual int PagingSize { get; private set; }
@@ -67,7 +73,7 @@ namespace Prinerio.Storefront.Connector.Catalog
                 this._languageSelector = this._languageSelectorFactory.Create(context.Language);
 
                 this._catalog = this._contentRepository.GetChildren<CatalogContent>(rootLink, this._languageSelector.Language)
-                    .First();
+                    .First(x => x.Name.Equals(this._catalogCodeResolver.ResolveCode(this._channelConfiguration.StoreId)));
             });
 
             var pagingSize = this.PagingSize > 0 ? this.PagingSize : this._pipelineSettings.PagingSize;

@@ -25,6 +25,8 @@ namespace Prinerio.Storefront.Connector.Catalog
         private readonly IRelationRepository _relationRepository;
         private readonly IPipelineSettings _pipelineSettings;
         private readonly ILanguageInformation _languageInformation;
+        private readonly IChannelConfiguration _channelConfiguration;
+        private readonly ICatalogCodeResolver _catalogCodeResolver;
 
         private CatalogContent _catalog;
         private ILanguageSelector _languageSelector;
@@ -40,7 +42,9 @@ namespace Prinerio.Storefront.Connector.Catalog
             LanguageSelectorFactory languageSelectorFactory,
             IRelationRepository relationRepository,
             IPipelineSettings pipelineSettings,
-            ILanguageInformation languageInformation)
+            ILanguageInformation languageInformation,
+            IChannelConfiguration channelConfiguration,
+            ICatalogCodeResolver catalogCodeResolver)
         {
             if (referenceConverter == null)
             {
@@ -92,6 +96,16 @@ namespace Prinerio.Storefront.Connector.Catalog
                 throw new ArgumentNullException(nameof(languageInformation));
             }
 
+            if (channelConfiguration == null)
+            {
+                throw new ArgumentNullException(nameof(channelConfiguration));
+            }
+
+            if (catalogCodeResolver == null)
+            {
+                throw new ArgumentNullException(nameof(catalogCodeResolver));
+            }
+
             _referenceConverter = referenceConverter;
             _contentRepository = contentRepository;
             _productKitResolver = productKitResolver;
@@ -102,6 +116,8 @@ namespace Prinerio.Storefront.Connector.Catalog
             _relationRepository = relationRepository;
             _pipelineSettings = pipelineSettings;
             _languageInformation = languageInformation;
+            _channelConfiguration = channelConfiguration;
+            _catalogCodeResolver = catalogCodeResolver;
         }
 
         protected virtual int PagingSize { get; private set; }
@@ -114,7 +130,8 @@ namespace Prinerio.Storefront.Connector.Catalog
             {
                 var catalogContentLink = _referenceConverter.GetRootLink();
                 _languageSelector = _languageSelectorFactory.Create(context.Language);
-                _catalog = _contentRepository.GetChildren<CatalogContent>(catalogContentLink, _languageSelector.Language).First();
+                _catalog = _contentRepository.GetChildren<CatalogContent>(catalogContentLink, _languageSelector.Language)
+                    .First(x => x.Name.Equals(_catalogCodeResolver.ResolveCode(_channelConfiguration.StoreId)));
             });
 
             var pagingSize = PagingSize > 0 ? PagingSize : _pipelineSettings.PagingSize;

@@ -3,7 +3,7 @@ using EPiServer.Commerce.Catalog.ContentTypes;
 
 namespace Prinerio.Storefront.Connector.Catalog
 {
-    public class ProductAutoMappingPatcher<TProduct, TVariation> : AutoMappingBasePatcher<TProduct, TVariation>
+    public class ProductAutoMappingPatcher<TProduct, TVariation> : AutoMappingBasePatcher<ProductDto, ProductToSave<TProduct, TVariation>>
         where TProduct : ProductContent
         where TVariation : VariationContent
     {

@@ -82,6 +82,7 @@ namespace Prinerio.Storefront.Connector.Catalog
                 products.Concat(_contentRepository.GetItems(
                     productsToDelete.Select(x => x.Value)
                         .SelectMany(x => x), _languageSelector.Language).OfType<TProduct>())
+                    .Distinct(ProductResolver.GetProductCode)
                     .ToDictionary(ProductResolver.GetProductCode);
 
             foreach (var deletion in deletions)

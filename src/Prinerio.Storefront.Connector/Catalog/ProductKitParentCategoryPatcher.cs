@@ -31,7 +31,7 @@ namespace Prinerio.Storefront.Connector.Catalog
         {
             return transformedItems.Select(item => profilingItem.MonitorStep(() =>
             {
-                var parentCategoryCode = item.Source.ParentCategoryCode;
+                var parentCategoryCode = item.Source.CategoryId;
                 var bundle = item.Target.Bundle;
 
                 if (string.IsNullOrEmpty(parentCategoryCode))

@@ -54,9 +54,9 @@ namespace Prinerio.Storefront.Connector.Catalog
             return relatedProductDtos.Select(relatedProductDto => _profilingItem.MonitorStep(() => TransformRelatedProduct(relatedProductDto, contentReferences)));
         }
 
-        private Dictionary<long, ContentReference> GetContentReferences(IReadOnlyCollection<RelatedProductDto> relatedProductDtos)
+        private Dictionary<string, ContentReference> GetContentReferences(IReadOnlyCollection<RelatedProductDto> relatedProductDtos)
         {
-            var dictionary = new Dictionary<long, ContentReference>();
+            var dictionary = new Dictionary<string, ContentReference>();
 
             var ids = relatedProductDtos.Select(x => x.RecordId)
                 .Concat(relatedProductDtos.SelectMany(x => x.ProductRelations.Select(y => y.RelatedProductRecordId))).Distinct()
@@ -70,7 +70,7 @@ namespace Prinerio.Storefront.Connector.Catalog
             return dictionary;
         }
 
-        private ContentReference TryResolveContentReference(long id)
+        private ContentReference TryResolveContentReference(string id)
         {
             var contentLink = _referenceConverter.GetContentLink(_productResolver.ResolveCode(id));
 
@@ -85,7 +85,7 @@ namespace Prinerio.Storefront.Connector.Catalog
         }
 
         private TransformedItem<RelatedProductDto, RelatedProductToSave> TransformRelatedProduct(RelatedProductDto sourceRelatedProductDto,
-            IDictionary<long, ContentReference> contentReferences)
+            IDictionary<string, ContentReference> contentReferences)
         {
             var source = contentReferences.GetValueOrDefault(sourceRelatedProductDto.RecordId);
 

@@ -7,7 +7,7 @@ using EPiServer.Commerce.Catalog.ContentTypes;
 
 namespace Prinerio.Storefront.Connector.Catalog
 {
-    public class VariationAutoMappingPatcher<TProduct, TVariation> : AutoMappingBasePatcher<TProduct, TVariation>
+    public class VariationAutoMappingPatcher<TProduct, TVariation> : AutoMappingBasePatcher<ProductDto, ProductToSave<TProduct, TVariation>>
         where TVariation : VariationContent where TProduct : ProductContent
     {
         private readonly IVariationCodeResolver _variationCodeResolver;

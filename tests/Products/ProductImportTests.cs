@@ -68,8 +68,8 @@ namespace Prinerio.Storefront.Connector.Tests.Products
         [Fact]
         public void ProductNameStaysThatOfTheDefaultLanguage()
         {
-            _site.Stage(StagingType.Product, "P1 en", Product("P1", "Shirt", Variation("V1", "Red")), "en");
-            _site.Stage(StagingType.Product, "P1 sv", Product("P1", "Skjorta", Variation("V1", "Röd")), "sv");
+            _site.Stage(StagingType.Product, "P1", Product("P1", "Shirt", Variation("V1", "Red")), "en");
+            _site.Stage(StagingType.Product, "P1", Product("P1", "Skjorta", Variation("V1", "Röd")), "sv");
 
             _site.Run();
 
@@ -94,7 +94,7 @@ namespace Prinerio.Storefront.Connector.Tests.Products
             _site.Stage(StagingType.Product, "P1", Product("P1", "Shirt", Variation("V1", "Red"), Variation("V2", "Blue")), "en");
             _site.Run();
 
-            _site.Stage(StagingType.Product, "P1 again", Product("P1", "Shirt", Variation("V1", "Red")), "en");
+            _site.Stage(StagingType.Product, "P1", Product("P1", "Shirt", Variation("V1", "Red")), "en");
             _site.Run();
 
             Assert.Equal(new[] { "V1_store1" }, Children<ProductVariation>(Entry<ProductContent>("P1")));

@@ -10,7 +10,7 @@ namespace Prinerio.Storefront.Connector.Staging
 	public class InMemoryStagingRepository : IStagingRepository
 	{
 	    private readonly List<StagingDocument> _stagingDocuments = new List<StagingDocument>();
-	    private readonly ConcurrentDictionary<string, HashSet<string>> _processedList = new ConcurrentDictionary<string, HashSet<string>>();  
+	    private readonly ConcurrentDictionary<StagingDocument, HashSet<string>> _processedList = new ConcurrentDictionary<StagingDocument, HashSet<string>>();  
 
 		public void Save(StagingDocument stagingDocument)
 		{
@@ -25,7 +25,7 @@ namespace Prinerio.Storefront.Connector.Staging
         
         public void MarkAsProcessed(StagingDocument stagingDocument, string processName)
         {
-            var processed = _processedList.GetOrAdd(stagingDocument.Key, new HashSet<string>());
+            var processed = _processedList.GetOrAdd(stagingDocument, new HashSet<string>());
             processed.Add(processName);
         }
 
@@ -33,7 +33,7 @@ namespace Prinerio.Storefront.Connector.Staging
 	    {
 
             var documents = (_stagingDocuments
-                .Where(x => x.Type == stagingType && x.StoreId == storeId && !HasBeenProcessed(x.Key, processName)))
+                .Where(x => x.Type == stagingType && x.StoreId == storeId && !HasBeenProcessed(x, processName)))
                 .ToArray();
 
             return new ReadResult<StagingDocument>(documents);
@@ -42,7 +42,7 @@ namespace Prinerio.Storefront.Connector.Staging
 	    public ReadResult<StagingDocument> GetAllOfType(StagingType stagingType, string storeId, string processName, string group, int set, string language)
 	    {
 	        var documents = (_stagingDocuments
-	            .Where(x => x.Type == stagingType && x.StoreId == storeId && HasLanguage(x, language) && !HasBeenProcessed(x.Key, processName)))
+	            .Where(x => x.Type == stagingType && x.StoreId == storeId && HasLanguage(x, language) && !HasBeenProcessed(x, processName)))
 	            .ToArray();
 
 	        return new ReadResult<StagingDocument>(documents);
@@ -52,7 +52,7 @@ namespace Prinerio.Storefront.Connector.Staging
         {
 
             var documents = (_stagingDocuments
-                .Where(x => x.Type == stagingType && x.StoreId == storeId && !HasBeenProcessed(x.Key, processName)))
+                .Where(x => x.Type == stagingType && x.StoreId == storeId && !HasBeenProcessed(x, processName)))
                 .ToArray();
 
             return new ReadResult<StagingDocument>(documents);
@@ -61,7 +61,7 @@ namespace Prinerio.Storefront.Connector.Staging
         public ReadResult<StagingDocument> GetAllOfType(StagingType stagingType, string storeId, string processName, string language)
         {
             var documents = (_stagingDocuments
-                .Where(x => x.Type == stagingType && HasLanguage(x, language) && x.StoreId == storeId && !HasBeenProcessed(x.Key, processName)))
+                .Where(x => x.Type == stagingType && HasLanguage(x, language) && x.StoreId == storeId && !HasBeenProcessed(x, processName)))
                 .ToArray();
 
             return new ReadResult<StagingDocument>(documents);
@@ -72,10 +72,10 @@ namespace Prinerio.Storefront.Connector.Staging
             _stagingDocuments.RemoveAll(x => x.Type == stagingType && x.StoreId == storeId);
         }
 
-        private bool HasBeenProcessed(string key, string processName)
+        private bool HasBeenProcessed(StagingDocument document, string processName)
         {
             HashSet<string> valueSet;
-            return _processedList.TryGetValue(key, out valueSet) && valueSet.Contains(processName);
+            return _processedList.TryGetValue(document, out valueSet) && valueSet.Contains(processName);
         }
 
         private static bool HasLanguage(StagingDocument document, string language)

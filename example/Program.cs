@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Compilation;
 using System.Web.Hosting;
@@ -70,17 +71,22 @@ namespace Example
     /// </summary>
     public class Site : MarshalByRefObject
     {
-        public string Get(string page)
-        {
-            var writer = new StringWriter();
-            HttpRuntime.ProcessRequest(new SimpleWorkerRequest(page.TrimStart('/'), null, writer));
-            return writer.ToString();
-        }
+        // As the administrator's browser does: the cookies the site sets (the anti-forgery cookie) go with each request.
+        private readonly Dictionary<string, string> _cookies = new Dictionary<string, string>();
 
-        public string Post(string page, string body)
+        public string Get(string page) => Send(page, null);
+
+        public string Post(string page, string body) => Send(page, body);
+
+        private string Send(string page, string body)
         {
             var writer = new StringWriter();
-            HttpRuntime.ProcessRequest(new PostRequest(page.TrimStart('/'), body, writer));
+            var request = new SiteRequest(page.TrimStart('/'), body, string.Join("; ", _cookies.Values), writer);
+            HttpRuntime.ProcessRequest(request);
+            foreach (var cookie in request.SetCookies)
+            {
+                _cookies[cookie.Split('=')[0]] = cookie;
+            }
             return writer.ToString();
         }
 
@@ -107,24 +113,39 @@ namespace Example
         }
     }
 
-    public class PostRequest : SimpleWorkerRequest
+    /// <summary>A GET, or with a body a form POST; sends the cookies and keeps those the response sets.</summary>
+    public class SiteRequest : SimpleWorkerRequest
     {
         private readonly byte[] _body;
+        private readonly string _cookie;
 
-        public PostRequest(string page, string body, TextWriter output) : base(page, null, output)
+        public SiteRequest(string page, string body, string cookie, TextWriter output) : base(page, null, output)
         {
-            _body = Encoding.UTF8.GetBytes(body);
+            _body = body == null ? null : Encoding.UTF8.GetBytes(body);
+            _cookie = cookie;
         }
 
-        public override string GetHttpVerbName() => "POST";
+        public List<string> SetCookies { get; } = new List<string>();
+
+        public override string GetHttpVerbName() => _body == null ? "GET" : "POST";
 
         public override string GetKnownRequestHeader(int index) =>
-            index == HeaderContentType ? "application/x-www-form-urlencoded" :
-            index == HeaderContentLength ? _body.Length.ToString() : base.GetKnownRequestHeader(index);
+            index == HeaderCookie ? _cookie :
+            _body != null && index == HeaderContentType ? "application/x-www-form-urlencoded" :
+            _body != null && index == HeaderContentLength ? _body.Length.ToString() : base.GetKnownRequestHeader(index);
+
+        public override void SendKnownResponseHeader(int index, string value)
+        {
+            if (index == HeaderSetCookie)
+            {
+                SetCookies.Add(value.Split(';')[0]);
+            }
+            base.SendKnownResponseHeader(index, value);
+        }
 
         public override byte[] GetPreloadedEntityBody() => _body;
 
-        public override int GetPreloadedEntityBodyLength() => _body.Length;
+        public override int GetPreloadedEntityBodyLength() => _body?.Length ?? 0;
 
         public override bool IsEntireEntityBodyIsPreloaded() => true;
     }
@@ -136,13 +157,16 @@ namespace Example
             var directory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."));
             var site = (Site)ApplicationHost.CreateApplicationHost(typeof(Site), "/", directory);
 
-            foreach (var page in site.AdminMenu())
+            var pages = site.AdminMenu().ToDictionary(page => page, site.Get);
+            foreach (var page in pages)
             {
-                Show("GET " + page, site.Get(page));
+                Show("GET " + page.Key, page.Value);
             }
-            Show("POST /StorefrontTool/Execute (Create tables)", site.Post("/StorefrontTool/Execute", "id=0EDD69DF-8443-4A95-8DE7-E5A59892CBD8"));
-            Show("POST /StagingMigration/EmptyTables", site.Post("/StagingMigration/EmptyTables", ""));
-            Show("POST /StagingMigration/CreateTables", site.Post("/StagingMigration/CreateTables", ""));
+            // Each form posts the anti-forgery token the page holds.
+            var token = "__RequestVerificationToken=" + Regex.Match(pages["/StorefrontTool/Index"], "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+            Show("POST /StorefrontTool/Execute (Create tables)", site.Post("/StorefrontTool/Execute", "id=0EDD69DF-8443-4A95-8DE7-E5A59892CBD8&" + token));
+            Show("POST /StagingMigration/EmptyTables", site.Post("/StagingMigration/EmptyTables", token));
+            Show("POST /StagingMigration/CreateTables", site.Post("/StagingMigration/CreateTables", token));
             Show("Scheduled job: " + typeof(CatalogImportJob).Name, site.RunScheduledJob());
         }
 

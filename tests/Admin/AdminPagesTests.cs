@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Security.Principal;
+using System.Web;
 using System.Web.Mvc;
+using System.Web.Routing;
 using Prinerio.Storefront.Connector.Features;
 using Prinerio.Storefront.Connector.Features.StagingMigration.Controllers;
 using Prinerio.Storefront.Connector.Features.StagingMigration.Models;
@@ -87,6 +90,44 @@ namespace Prinerio.Storefront.Connector.Tests.Admin
 
             var exception = Assert.Throws<KeyNotFoundException>(() => new StorefrontToolController().Execute(id));
             Assert.Equal($"Activity with id {id} could not be found.", exception.Message);
+        }
+
+        [Fact]
+        public void EachActionRefusesAPostWithoutTheFormsAntiForgeryToken()
+        {
+            new CatalogSite();
+
+            foreach (var (controller, action) in new (ControllerBase, string)[]
+            {
+                (new StorefrontToolController(), "Execute"), (new StagingMigrationController(), "EmptyTables"), (new StagingMigrationController(), "CreateTables")
+            })
+            {
+                // An administrator's post that carries no token, as one from another site would.
+                HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/" + action, "id=" + CreateTables), new HttpResponse(TextWriter.Null))
+                {
+                    User = new GenericPrincipal(new GenericIdentity("admin"), new[] { "CmsAdmins" })
+                };
+                var context = new ControllerContext(new Post(HttpContext.Current), new RouteData(), controller);
+
+                var refusal = Record.Exception(() => new ControllerActionInvoker().InvokeAction(context, action));
+
+                Assert.Equal("HttpAntiForgeryException", refusal?.GetType().Name);
+            }
+            HttpContext.Current = null;
+        }
+
+        private class Post : HttpContextWrapper
+        {
+            public Post(HttpContext context) : base(context) => Request = new PostRequest(context.Request);
+
+            public override HttpRequestBase Request { get; }
+
+            private class PostRequest : HttpRequestWrapper
+            {
+                public PostRequest(HttpRequest request) : base(request) { }
+
+                public override string HttpMethod => "POST";
+            }
         }
 
         [Fact]

@@ -25,6 +25,7 @@ namespace Prinerio.Storefront.Connector.Features.StagingMigration.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult CreateTables()
         {
             var creationSuccess = _stagingMigrationTool.CreateTables();
@@ -37,6 +38,7 @@ namespace Prinerio.Storefront.Connector.Features.StagingMigration.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EmptyTables()
         {
             var creationSuccess = _stagingMigrationTool.EmptyTables();

@@ -32,6 +32,7 @@ namespace Prinerio.Storefront.Connector.Features.StorefrontTool.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Execute(Guid id)
         {
             var activity = _storefrontTools.SelectMany(x => x.Activities()).SingleOrDefault(x => x.Id.Equals(id));

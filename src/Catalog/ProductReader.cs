@@ -1,15 +1,15 @@
-using System;
-using System.Linq;
-using Prinerio.Storefront.Connector.Diagnostics;
-using Prinerio.Storefront.Connector.Common;
-using Prinerio.Storefront.Connector.Common.Catalog;
-using Prinerio.Storefront.Connector.Common.Staging;
-
 namespace Prinerio.Storefront.Connector.Catalog
 {
-    public class ProductReader<TProductDto> : IReader<TProductDto> where TProductDto : class, IProductDto, IStageable, IHasListings
+    using System;
+    using System.Linq;
+
+    using Prinerio.Storefront.Connector.Diagnostics;
+    using Prinerio.Storefront.Connector.Common.Staging;
+
+    public class ProductReader : IReader<ProductDto>
     {
         private readonly IStagingRepository _stagingRepository;
+
         private readonly ISerializer _serializer;
 
         public ProductReader(IStagingRepository stagingRepository, ISerializer serializer)
@@ -18,6 +18,7 @@ namespace Prinerio.Storefront.Connector.Catalog
             {
                 throw new ArgumentNullException("stagingRepository");
             }
+
             if (serializer == null)
             {
                 throw new ArgumentNullException("serializer");
@@ -27,17 +28,22 @@ namespace Prinerio.Storefront.Connector.Catalog
             _serializer = serializer;
         }
 
-        public ReadResult<TProductDto> Read(ImportContext context, string taskName, IRuntimeProfilingItem profilingItem)
+        /// <param name="context">The context.</param>
+        /// <param name="taskName">Name of the task.</param>
+        public ReadResult<ProductDto> Read(ImportContext context, string taskName, IRuntimeProfilingItem profilingItem)
         {
-            var result = profilingItem.Monitor(() => _stagingRepository.GetAllOfType(StagingType.Product, context.StoreId, taskName, context.Group, context.CurrentSet, context.Language));
-            return new ReadResult<TProductDto>(
-                result.Items.Select(stagingDocument => profilingItem.MonitorStep(() =>
-                {
-                    var item = this._serializer.Deserialize<TProductDto>(stagingDocument.Data);
-                    ((IStageable)item).Document = stagingDocument;
-                    return item;
-                })),
-                result.TotalCount);
+            var results = profilingItem.Monitor(() => _stagingRepository.GetAllOfType(StagingType.Product, context.StoreId, taskName, context.Group, context.CurrentSet, context.Language));
+
+            return new ReadResult<ProductDto>(
+                results.Items.Select(stagingDocument => profilingItem.MonitorStep(
+                    () =>
+                        {
+                            var productDto = _serializer.Deserialize<ProductDto>(stagingDocument.Data);
+                            productDto.Document = stagingDocument;
+
+                            return productDto;
+                        })),
+                results.TotalCount);
         }
     }
 }

@@ -162,11 +162,11 @@ namespace Example
             {
                 Show("GET " + page.Key, page.Value);
             }
-            // Each form posts the anti-forgery token the page holds.
-            var token = "__RequestVerificationToken=" + Regex.Match(pages["/StorefrontTool/Index"], "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
-            Show("POST /StorefrontTool/Execute (Create tables)", site.Post("/StorefrontTool/Execute", "id=0EDD69DF-8443-4A95-8DE7-E5A59892CBD8&" + token));
-            Show("POST /StagingMigration/EmptyTables", site.Post("/StagingMigration/EmptyTables", token));
-            Show("POST /StagingMigration/CreateTables", site.Post("/StagingMigration/CreateTables", token));
+            // As the browser does, each form posts the anti-forgery token of its page, loaded just before.
+            string Token(string page) => "__RequestVerificationToken=" + Regex.Match(site.Get(page), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+            Show("POST /StorefrontTool/Execute (Create tables)", site.Post("/StorefrontTool/Execute", "id=0EDD69DF-8443-4A95-8DE7-E5A59892CBD8&" + Token("/StorefrontTool/Index")));
+            Show("POST /StagingMigration/EmptyTables", site.Post("/StagingMigration/EmptyTables", Token("/StagingMigration/Index")));
+            Show("POST /StagingMigration/CreateTables", site.Post("/StagingMigration/CreateTables", Token("/StagingMigration/Index")));
             Show("Scheduled job: " + typeof(CatalogImportJob).Name, site.RunScheduledJob());
         }
 

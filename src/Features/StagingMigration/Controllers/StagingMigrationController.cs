@@ -41,10 +41,10 @@ namespace Prinerio.Storefront.Connector.Features.StagingMigration.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult EmptyTables()
         {
-            var creationSuccess = _stagingMigrationTool.EmptyTables();
+            var emptySuccess = _stagingMigrationTool.EmptyTables();
 
             var viewModel = CreateViewModel();
-            viewModel.EmptySuccess = creationSuccess;
+            viewModel.EmptySuccess = emptySuccess;
 
             return View("Features/StagingMigration/Views/Index", viewModel);
         }

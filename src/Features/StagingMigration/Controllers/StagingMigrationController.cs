@@ -20,8 +20,7 @@ namespace Prinerio.Storefront.Connector.Features.StagingMigration.Controllers
         [HttpGet]
         public ActionResult Index()
         {
-            var viewModel = CreateViewModel();
-            return View("Features/StagingMigration/Views/Index", viewModel);
+            return View("Features/StagingMigration/Views/Index", CreateViewModel());
         }
 
         [HttpPost]

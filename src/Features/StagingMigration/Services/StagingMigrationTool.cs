@@ -212,15 +212,13 @@ namespace Prinerio.Storefront.Connector.Features.StagingMigration.Services
                     totalModuleSetsProcessed = connection.Query<int>("SELECT COUNT(Id) FROM [Storefront_ModuleSetProcesses]").Single();
                 }
 
-                var stagingMigrationRow = new StagingMigrationTableCount
+                return new StagingMigrationTableCount
                 {
                     TotalDocuments = totalDocuments,
                     TotalDocumentsProcessed = totalDocumentsProcessed,
                     TotalModuleSets = totalModuleSets,
                     TotalModuleSetsProcessed = totalModuleSetsProcessed
                 };
-
-                return stagingMigrationRow;
             }
             catch (Exception)
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Prinerio.Storefront.Connector.Features.StorefrontTool.Services;
 using Prinerio.Storefront.Connector.Features.StorefrontTool.Models;
 using Prinerio.Storefront.Connector.Common.Staging;
 using Prinerio.Storefront.Connector.Logging;

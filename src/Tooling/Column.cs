@@ -26,7 +26,7 @@ public class Column
     }
 
     /// <summary>
-    /// Gets or sets the type of the row.
+    /// Gets or sets the type of the column.
     /// </summary>
     public ColumnType RowType { get; set; }
 

@@ -225,7 +225,7 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
             });
         }
 
-        protected override void RegisterCategoryDependencies(RegistrationContext configuration)
+        protected override void RegisterCategoryDependencies(RegistrationContext context)
         {
         }
 

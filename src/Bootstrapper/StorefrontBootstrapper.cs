@@ -84,7 +84,7 @@ namespace Prinerio.Storefront.Connector.Bootstrapper {
             RegisterFormatters(context);
         }
 
-        protected abstract void RegisterCategoryDependencies(RegistrationContext configuration);
+        protected abstract void RegisterCategoryDependencies(RegistrationContext context);
         protected virtual void RegisterExternalDependenciesInModuleContainer(RegistrationContext context) { }
         protected virtual void RegisterConverters(RegistrationContext context) {
             context.ConfigurationExpression.For<IPropertyValueConverter>().Use<BooleanPropertyValueConverter>();
@@ -189,9 +189,9 @@ namespace Prinerio.Storefront.Connector.Bootstrapper {
         /// <summary>
         /// Register the logger factory and log message builder.
         /// </summary>
-        protected virtual void RegisterLogging(ConfigurationExpression context) {
-            context.For<IStorefrontLoggerFactory>().Singleton().Use<StorefrontLoggerFactory>();
-            context.For<ILogMessageBuilder>().Singleton().Use<LogMessageBuilder>();
+        protected virtual void RegisterLogging(ConfigurationExpression configuration) {
+            configuration.For<IStorefrontLoggerFactory>().Singleton().Use<StorefrontLoggerFactory>();
+            configuration.For<ILogMessageBuilder>().Singleton().Use<LogMessageBuilder>();
         }
 
         /// <summary>

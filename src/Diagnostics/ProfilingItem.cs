@@ -15,7 +15,7 @@ namespace Prinerio.Storefront.Connector.Diagnostics
         private readonly SlidingAverage _averageStepDuration;
         private int _currentStep;
         private int _totalSteps;
-        private DateTime _laststepTime;
+        private DateTime _lastStepTime;
 
         public ProfilingItem(Action<IProfilingItem> heartBeatMonitor, string name, int stepcount = 0)
         {
@@ -25,7 +25,7 @@ namespace Prinerio.Storefront.Connector.Diagnostics
             _subItems = new LinkedList<ProfilingItem>();
             _averageStepDuration = new SlidingAverage(SlidingAverageWindowLength);
             _sw = new Stopwatch();
-            _laststepTime = DateTime.Now;
+            _lastStepTime = DateTime.Now;
             _heartBeatMonitor(this);
         }
 
@@ -76,8 +76,8 @@ namespace Prinerio.Storefront.Connector.Diagnostics
         public void Step()
         {
             var now = DateTime.Now;
-            _averageStepDuration.Add(now - _laststepTime);
-            _laststepTime = now;
+            _averageStepDuration.Add(now - _lastStepTime);
+            _lastStepTime = now;
 
             if (++_currentStep > _totalSteps)
             {

@@ -6,7 +6,7 @@ namespace Prinerio.Storefront.Connector.Diagnostics
     public class SlidingAverage
     {
         private readonly LinkedList<double> _values;
-        private readonly int _windowlength;
+        private readonly int _windowLength;
         private double _sum;
         private TimeSpan _average;
 
@@ -18,7 +18,7 @@ namespace Prinerio.Storefront.Connector.Diagnostics
             }
 
             _values = new LinkedList<double>();
-            _windowlength = windowLength;
+            _windowLength = windowLength;
             _average = TimeSpan.Zero;
         }
 
@@ -29,7 +29,7 @@ namespace Prinerio.Storefront.Connector.Diagnostics
 
         public void Add(TimeSpan value)
         {
-            if (_values.Count == _windowlength)
+            if (_values.Count == _windowLength)
             {
                 _sum -= _values.Last.Value;
                 _values.RemoveLast();

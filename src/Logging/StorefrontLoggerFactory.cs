@@ -72,7 +72,7 @@ namespace Prinerio.Storefront.Connector.Logging
 
         private EPiServerLogger ConfigureLogger(string name, ILoggerConfiguration loggerConfiguration)
         {
-            var log4netLogger = (log4net.Repository.Hierarchy.Logger)((ILoggerWrapper)log4net.LogManager.GetLogger(name)).Logger;
+            var log4netLogger = (log4net.Repository.Hierarchy.Logger)log4net.LogManager.GetLogger(name).Logger;
             var log4netRepository = LoggerManager.GetAllRepositories().First();
             var rollingMode = (RollingFileAppender.RollingMode)Enum.Parse(typeof(RollingFileAppender.RollingMode), loggerConfiguration.RollingMode, true);
             var log4netLayout = new PatternLayout { ConversionPattern = "%date [%thread] %-5level %P{job} - %message%newline" };

@@ -40,8 +40,8 @@ namespace Prinerio.Storefront.Connector.Catalog
 
         public TContentFolder GetRootContentFolder(ILanguageSelector languageSelector)
         {
-            var asseetRoot = SiteDefinition.Current.GlobalAssetsRoot;
-            return _contentLoader.GetChildren<TContentFolder>(asseetRoot, languageSelector.Language)
+            var assetRoot = SiteDefinition.Current.GlobalAssetsRoot;
+            return _contentLoader.GetChildren<TContentFolder>(assetRoot, languageSelector.Language)
                 .FirstOrDefault(x => x.Name.Equals(_catalogCodeResolver.ResolveCode(_channelConfiguration.StoreId)));
         }
     }

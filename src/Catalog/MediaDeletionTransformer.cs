@@ -44,10 +44,10 @@ namespace Prinerio.Storefront.Connector.Catalog
                 this._profilingItem = profilingItem;
             });
 
-            return items.ToChunks(_pipelineSettings.PagingSize).SelectMany(TransfromChunk);
+            return items.ToChunks(_pipelineSettings.PagingSize).SelectMany(TransformChunk);
         }
 
-        private IEnumerable<TransformedItem<TMediaDeletion, MediaToDelete<TEntry>>> TransfromChunk(IEnumerable<TMediaDeletion> items)
+        private IEnumerable<TransformedItem<TMediaDeletion, MediaToDelete<TEntry>>> TransformChunk(IEnumerable<TMediaDeletion> items)
         {
             var entries = _profilingItem.Monitor(() => this.GetEntries(items));
             var entriesToMediaItems = _profilingItem.Monitor(() => this.EntriesToMediaItems(entries));

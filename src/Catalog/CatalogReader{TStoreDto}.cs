@@ -32,7 +32,7 @@ namespace Prinerio.Storefront.Connector.Catalog
         {
             var stagedDocuments = profilingItem.Monitor(() => _stagingRepository.GetAllOfType(StagingType.Store, context.StoreId, taskName, context.Group, context.CurrentSet));
 
-            var networkItems = stagedDocuments.Items.Select(stagingDocument => profilingItem.MonitorStep(() =>
+            var stores = stagedDocuments.Items.Select(stagingDocument => profilingItem.MonitorStep(() =>
             {
                 var item = _serializer.Deserialize<TStoreDto>(stagingDocument.Data);
                 item.Document = stagingDocument;
@@ -40,7 +40,7 @@ namespace Prinerio.Storefront.Connector.Catalog
                 return item;
             }));
 
-            return new ReadResult<TStoreDto>(networkItems, stagedDocuments.TotalCount);
+            return new ReadResult<TStoreDto>(stores, stagedDocuments.TotalCount);
         }
     }
 }

@@ -17,12 +17,12 @@ namespace Prinerio.Storefront.Connector.Catalog
             {
                 yield return profilingItem.MonitorStep(() =>
                 {
-                    foreach (var savedCategory in moduleCategories.Target)
+                    foreach (var categoryToSave in moduleCategories.Target)
                     {
-                        foreach (var categoryDto in moduleCategories.Source.Categories.Where(x => x.RecordId == savedCategory.RecordId))
+                        foreach (var categoryDto in moduleCategories.Source.Categories.Where(x => x.RecordId == categoryToSave.RecordId))
                         {
-                            savedCategory.Node.Name = categoryDto.Name;
-                            savedCategory.Node.DisplayName = categoryDto.Name;
+                            categoryToSave.Node.Name = categoryDto.Name;
+                            categoryToSave.Node.DisplayName = categoryDto.Name;
                         }
                     }
 

@@ -159,9 +159,9 @@ namespace Prinerio.Storefront.Connector.Catalog
 
         private void Initialize()
         {
-            ContentReference catalogReference = _referenceConverter.GetRootLink();
+            ContentReference rootLink = _referenceConverter.GetRootLink();
             var languageSelector = _languageSelectorFactory.Create(_languageInformation.DefaultLanguage);
-            _catalog = _contentRepository.GetChildren<CatalogContent>(catalogReference, languageSelector.Language)
+            _catalog = _contentRepository.GetChildren<CatalogContent>(rootLink, languageSelector.Language)
                 .First(x => x.Name.Equals(_catalogCodeResolver.ResolveCode(_channelConfiguration.ChannelId)));
         }
     }

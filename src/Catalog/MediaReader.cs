@@ -30,9 +30,9 @@ namespace Prinerio.Storefront.Connector.Catalog
       var stagingDocumentsResult = profilingItem.Monitor(() => _stagingRepository.GetAllOfType(StagingType, context.StoreId, taskName, context.Group, context.CurrentSet));
       var result = stagingDocumentsResult.Items.Select(stagingDocument => profilingItem.MonitorStep(() =>
       {
-        var @object = _serializer.Deserialize<TEntryMediaDto>(stagingDocument.Data);
-        @object.Document = stagingDocument;
-        return @object;
+        var entryMediaDto = _serializer.Deserialize<TEntryMediaDto>(stagingDocument.Data);
+        entryMediaDto.Document = stagingDocument;
+        return entryMediaDto;
       }));
 
       return new ReadResult<TEntryMediaDto>(result, stagingDocumentsResult.TotalCount);

@@ -76,7 +76,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 			T existingNode;
 			if (nodes.TryGetValue(code, out existingNode))
 			{
-				return TransformedItem.Create(onlineChannel, (T)(object)existingNode.CreateWritableClone());
+				return TransformedItem.Create(onlineChannel, (T)existingNode.CreateWritableClone());
 			}
 
 			var newNode = _contentRepository.GetDefault<T>(rootLink, _languageSelector.Language);

@@ -98,7 +98,7 @@ namespace Prinerio.Storefront.Connector.Catalog
             {
                 ILookup<long, ICategoryDto> categoriesByParent = item.Categories.ToLookup(x => x.ParentCategory);
 
-                var target = TransformedItem.Create(item, this.TransformChildren(context.Language, categoriesByParent, (long)0));
+                var target = TransformedItem.Create(item, this.TransformChildren(context.Language, categoriesByParent, 0));
 
                 yield return target;
             }

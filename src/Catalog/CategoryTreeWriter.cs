@@ -159,7 +159,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 
         protected virtual ContentReference SaveCategory(TCategory category)
         {
-            return this._contentRepository.Save((IContent)category, SaveAction.Publish);
+            return this._contentRepository.Save(category, SaveAction.Publish);
         }
     }
 }

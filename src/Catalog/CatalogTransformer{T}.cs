@@ -62,8 +62,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 
 			var nodes = profilingItem.Monitor(() =>
 			{
-				IEnumerable<T> children = _contentRepository.GetChildren<T>(rootLink, _languageSelector.Language);
-				return children.ToDictionary(x => x.Name, StringComparer.OrdinalIgnoreCase);
+				return _contentRepository.GetChildren<T>(rootLink, _languageSelector.Language).ToDictionary(x => x.Name, StringComparer.OrdinalIgnoreCase);
 			});
 
 			return items.Select(onlineChannel => profilingItem.MonitorStep(() => TransformItem(nodes, onlineChannel, rootLink)));

@@ -13,20 +13,17 @@ namespace Prinerio.Storefront.Connector.Catalog
         {
             foreach (var transformedItem in transformedItems)
             {
-                var result = profilingItem.MonitorStep(() =>
+                yield return profilingItem.MonitorStep(() =>
                 {
                     foreach (var target in transformedItem.Target)
                     {
                         foreach (var source in transformedItem.Source.Where(x => x.RecordId == target.RecordId))
                         {
-                             var node = target.Node;
-                             node.Name = source.Name;
+                            target.Node.Name = source.Name;
                         }
                     }
                     return transformedItem;
                 });
-
-                yield return result;
             }
         }
     }

@@ -98,9 +98,7 @@ namespace Prinerio.Storefront.Connector.Catalog
             {
                 ILookup<long, ICategoryDto> categoriesByParent = item.Categories.ToLookup(x => x.ParentCategory);
 
-                var target = TransformedItem.Create(item, this.TransformChildren(context.Language, categoriesByParent, 0));
-
-                yield return target;
+                yield return TransformedItem.Create(item, this.TransformChildren(context.Language, categoriesByParent, 0));
             }
         }
 

@@ -84,9 +84,7 @@ namespace Prinerio.Storefront.Connector.Catalog
             {
                 ILookup<long, CategoryDto> categoriesByParent = itemsPartition.ToLookup(x => x.ParentCategory);
 
-                IReadOnlyCollection<CategoryToSave<T>> categoryToSave = TransformChildren(context.Language, categoriesByParent, parent: 0);
-
-                yield return TransformedItem.Create(itemsPartition, categoryToSave);
+                yield return TransformedItem.Create(itemsPartition, TransformChildren(context.Language, categoriesByParent, parent: 0));
             }
         }
 
@@ -119,8 +117,7 @@ namespace Prinerio.Storefront.Connector.Catalog
                 content.Code = categoryCode;
             }
 
-            var contentDto = new CategoryToSave<T>(content, category.ParentCategory, category.RecordId);
-            return contentDto;
+            return new CategoryToSave<T>(content, category.ParentCategory, category.RecordId);
         }
 
         private void Initialize(string language)

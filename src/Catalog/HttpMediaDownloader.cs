@@ -46,7 +46,6 @@ namespace Prinerio.Storefront.Connector.Catalog
             if (url == null) throw new ArgumentNullException("url");
 
             MemoryStream stream;
-            string filename;
             try
             {
                 using (var client = new WebClient())
@@ -66,9 +65,7 @@ namespace Prinerio.Storefront.Connector.Catalog
                 return null;
             }
 
-            filename = Path.GetFileName(url);
-
-            return new MediaFile(stream, filename);
+            return new MediaFile(stream, Path.GetFileName(url));
         }
     }
 }

@@ -15,14 +15,12 @@ namespace Prinerio.Storefront.Connector.Catalog
         {
             foreach (var transformedItem in transformedItems)
             {
-                var result = profilingItem.MonitorStep(() =>
+                yield return profilingItem.MonitorStep(() =>
                 {
                     PatchNames(transformedItem.Target.MediaToAdd);
                     PatchNames(transformedItem.Target.MediaToUpdate);
                     return transformedItem;
                 });
-
-                yield return result;
             }
         }
     }

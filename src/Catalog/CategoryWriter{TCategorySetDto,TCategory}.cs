@@ -109,7 +109,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 		{
 			var rootLink = _referenceConverter.GetRootLink();
 			var languageSelector = _languageSelectorFactory.Create(_languageInformation.DefaultLanguage);
-			_catalog = System.Linq.Enumerable.First(_contentRepository.GetChildren<CatalogContent>(rootLink, languageSelector.Language), x => x.Name.Equals(_catalogCodeResolver.ResolveCode(_channelConfiguration.StoreId)));
+			_catalog = _contentRepository.GetChildren<CatalogContent>(rootLink, languageSelector.Language).First(x => x.Name.Equals(_catalogCodeResolver.ResolveCode(_channelConfiguration.StoreId)));
 		}
 
 		protected virtual ContentReference SaveCategory(TCategory category)

@@ -1,7 +1,7 @@
 namespace Prinerio.Storefront.Connector.Catalog
 {
     /// <summary>
-    /// A synchrozined online channel.
+    /// A synchronized online channel.
     /// </summary>
     public interface IOnlineChannelDto
     {

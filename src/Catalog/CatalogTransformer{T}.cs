@@ -62,8 +62,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 
 			var nodes = profilingItem.Monitor(() =>
 			{
-				IEnumerable<T> children = _contentRepository.GetChildren<T>(rootLink, _languageSelector.Language);
-				return children.ToDictionary(x => x.Name, StringComparer.OrdinalIgnoreCase);
+				return _contentRepository.GetChildren<T>(rootLink, _languageSelector.Language).ToDictionary(x => x.Name, StringComparer.OrdinalIgnoreCase);
 			});
 
 			return items.Select(onlineChannel => profilingItem.MonitorStep(() => TransformItem(nodes, onlineChannel, rootLink)));
@@ -76,7 +75,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 			T existingNode;
 			if (nodes.TryGetValue(code, out existingNode))
 			{
-				return TransformedItem.Create(onlineChannel, (T)(object)existingNode.CreateWritableClone());
+				return TransformedItem.Create(onlineChannel, (T)existingNode.CreateWritableClone());
 			}
 
 			var newNode = _contentRepository.GetDefault<T>(rootLink, _languageSelector.Language);

@@ -4,9 +4,9 @@ namespace Prinerio.Storefront.Connector.Settings
 {
     public interface IKeyValueStorage
     {
-        string Get(string name);
+        string Get(string key);
         Dictionary<string, string> GetAll();
-        void Set(string name, string value);
+        void Set(string key, string value);
         void ClearAllKeys();
     }
 }

@@ -20,9 +20,7 @@ namespace Prinerio.Storefront.Connector.Settings
 
         public string Get(string key)
         {
-            var storefrontKeyStorage = GetStorage(key);
-
-            return storefrontKeyStorage?.Value;
+            return GetStorage(key)?.Value;
         }
 
         public Dictionary<string, string> GetAll()

@@ -67,7 +67,7 @@ namespace Prinerio.Storefront.Connector.Common.Staging
 
             using (var connection = _connectionFactory.CreateAndOpen(_moduleSetRepositorySettings.ConnectionString))
             {
-                connection.Execute(query, new { Group = @group, Set = @set, Module = @module }, commandTimeout: _moduleSetRepositorySettings.CommandTimeout);
+                connection.Execute(query, new { Group = group, Set = set, Module = module }, commandTimeout: _moduleSetRepositorySettings.CommandTimeout);
             }
         }
 
@@ -84,7 +84,7 @@ namespace Prinerio.Storefront.Connector.Common.Staging
 
             using (var connection = _connectionFactory.CreateAndOpen(_moduleSetRepositorySettings.ConnectionString))
             {
-                connection.Execute(query, new { Group = @group, Set = @set }, commandTimeout: _moduleSetRepositorySettings.CommandTimeout);
+                connection.Execute(query, new { Group = group, Set = set }, commandTimeout: _moduleSetRepositorySettings.CommandTimeout);
             }
         }
 

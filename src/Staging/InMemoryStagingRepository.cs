@@ -10,7 +10,7 @@ namespace Prinerio.Storefront.Connector.Staging
 	public class InMemoryStagingRepository : IStagingRepository
 	{
 	    private readonly List<StagingDocument> _stagingDocuments = new List<StagingDocument>();
-	    private readonly ConcurrentDictionary<StagingDocument, HashSet<string>> _processedList = new ConcurrentDictionary<StagingDocument, HashSet<string>>();  
+	    private readonly ConcurrentDictionary<StagingDocument, HashSet<string>> _processNamesByDocument = new ConcurrentDictionary<StagingDocument, HashSet<string>>();  
 
 		public void Save(StagingDocument stagingDocument)
 		{
@@ -25,7 +25,7 @@ namespace Prinerio.Storefront.Connector.Staging
         
         public void MarkAsProcessed(StagingDocument stagingDocument, string processName)
         {
-            var processed = _processedList.GetOrAdd(stagingDocument, new HashSet<string>());
+            var processed = _processNamesByDocument.GetOrAdd(stagingDocument, new HashSet<string>());
             processed.Add(processName);
         }
 
@@ -74,8 +74,8 @@ namespace Prinerio.Storefront.Connector.Staging
 
         private bool HasBeenProcessed(StagingDocument document, string processName)
         {
-            HashSet<string> valueSet;
-            return _processedList.TryGetValue(document, out valueSet) && valueSet.Contains(processName);
+            HashSet<string> processNames;
+            return _processNamesByDocument.TryGetValue(document, out processNames) && processNames.Contains(processName);
         }
 
         private static bool HasLanguage(StagingDocument document, string language)

@@ -17,7 +17,7 @@ public class StorefrontCoreConfigurationManager<TConfiguration> : Common.Setting
     private IReadOnlyCollection<ILoggerConfiguration> _loggerConfigurations;
     private IList<IModuleConfiguration> _moduleConfiguration;
 
-    public StorefrontCoreConfigurationManager(Microsoft.Extensions.Configuration.IConfiguration configuration)
+    public StorefrontCoreConfigurationManager(IConfiguration configuration)
         : base(configuration)
     {
         _configuration = configuration;

@@ -23,14 +23,14 @@ namespace Prinerio.Storefront.Connector.Catalog
 
             var result = profilingItem.Monitor(() => _stagingRepository.GetAllOfType(StagingType.ProductDeletion, context.StoreId, taskName, context.Group, context.CurrentSet, context.Language));
 
-            var  enumerable = result.Items.Select(stagingDocument => profilingItem.MonitorStep(() =>
+            var productDeletions = result.Items.Select(stagingDocument => profilingItem.MonitorStep(() =>
             {
                 var productDeletionDto = _serializer.Deserialize<TProductDeletionDto>(stagingDocument.Data);
                 productDeletionDto.Document = stagingDocument;
                 return productDeletionDto;
             }));
 
-            return new ReadResult<TProductDeletionDto>(enumerable, result.TotalCount);
+            return new ReadResult<TProductDeletionDto>(productDeletions, result.TotalCount);
 
         }
     }

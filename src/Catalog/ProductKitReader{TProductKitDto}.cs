@@ -37,9 +37,9 @@ namespace Prinerio.Storefront.Connector.Catalog
             return new ReadResult<TProductKitDto>(
                 documents.Items.Select(stagingDocument => profilingItem.MonitorStep(() =>
                 {
-                    var obj = _serializer.Deserialize<TProductKitDto>(stagingDocument.Data);
-                    obj.Document = stagingDocument;
-                    return obj;
+                    var productKitDto = _serializer.Deserialize<TProductKitDto>(stagingDocument.Data);
+                    productKitDto.Document = stagingDocument;
+                    return productKitDto;
                 })), documents.TotalCount);
         }
     }

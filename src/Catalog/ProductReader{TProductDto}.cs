@@ -33,9 +33,9 @@ namespace Prinerio.Storefront.Connector.Catalog
             return new ReadResult<TProductDto>(
                 result.Items.Select(stagingDocument => profilingItem.MonitorStep(() =>
                 {
-                    var item = this._serializer.Deserialize<TProductDto>(stagingDocument.Data);
-                    ((IStageable)item).Document = stagingDocument;
-                    return item;
+                    var productDto = this._serializer.Deserialize<TProductDto>(stagingDocument.Data);
+                    productDto.Document = stagingDocument;
+                    return productDto;
                 })),
                 result.TotalCount);
         }

@@ -87,7 +87,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 
             foreach (var deletion in deletions)
             {
-                var transformedItemForProduct = GetTranformedItemForProduct(deletion, productsMap);
+                var transformedItemForProduct = GetTransformedItemForProduct(deletion, productsMap);
                 if (transformedItemForProduct != null)
                 {
                     yield return transformedItemForProduct;
@@ -104,24 +104,24 @@ namespace Prinerio.Storefront.Connector.Catalog
 
         private List<ContentReference> GetContentReferences(IEnumerable<ProductDeletionDto> deletions)
         {
-            var res = new List<ContentReference>();
+            var contentReferences = new List<ContentReference>();
             foreach (var recordId in deletions.Select(x => x.RecordId))
             {
                 var productContentReference = GetProductContentReference(recordId);
                 if (productContentReference!=null)
                 {
-                    res.Add(productContentReference);
+                    contentReferences.Add(productContentReference);
                 }
                 else
                 {
                     var variationContentReference = GetVariationContentReference(recordId);
                     if (variationContentReference != null)
                     {
-                        res.Add(variationContentReference);
+                        contentReferences.Add(variationContentReference);
                     }
                 }
             }
-            return res;
+            return contentReferences;
         }
 
         private ContentReference GetVariationContentReference(long recordId)
@@ -148,7 +148,7 @@ namespace Prinerio.Storefront.Connector.Catalog
             return productContentRef;
         }
 
-        private TransformedItem<ProductDeletionDto,EntityToDelete<TProduct, TVariant>> GetTranformedItemForProduct(ProductDeletionDto deletion, IDictionary<string, TProduct> productsMap)
+        private TransformedItem<ProductDeletionDto,EntityToDelete<TProduct, TVariant>> GetTransformedItemForProduct(ProductDeletionDto deletion, IDictionary<string, TProduct> productsMap)
         {
             var productCode = _productCodeResolver.ResolveCode(deletion.RecordId);
             var product = productsMap.GetValueOrDefault(productCode);
@@ -217,14 +217,14 @@ namespace Prinerio.Storefront.Connector.Catalog
                         relation.Value.Remove(other);
                         if (!relation.Value.Any())
                         {
-                            var val = relationsPerOldProduct.FirstOrDefault(x => x.Key == other.ID);
-                            if (val.Key==0)
+                            var existingEntry = relationsPerOldProduct.FirstOrDefault(x => x.Key == other.ID);
+                            if (existingEntry.Key==0)
                             {
                                 relationsPerOldProduct.Add(other.ID, new List<ContentReference> { relation.Key });
                             }
                             else
                             {
-                                val.Value.Add(relation.Key);
+                                existingEntry.Value.Add(relation.Key);
                             }
                         }
                     }

@@ -68,7 +68,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 
             foreach (var deletion in deletions)
             {
-                var transformedItem = GetTranformedItemForProduct(deletion, productsByCode);
+                var transformedItem = GetTransformedItemForProduct(deletion, productsByCode);
                 if (transformedItem != null)
                 {
                     yield return transformedItem;
@@ -103,15 +103,15 @@ namespace Prinerio.Storefront.Connector.Catalog
 
         private void ResolveContentReferences(ICollection<ContentReference> contentReferences, string code)
         {
-            var id = _referenceConverter.GetContentLink(code);
-            if (ContentReference.IsNullOrEmpty(id))
+            var contentLink = _referenceConverter.GetContentLink(code);
+            if (ContentReference.IsNullOrEmpty(contentLink))
             {
                 return;
             }
-            contentReferences.Add(id);
+            contentReferences.Add(contentLink);
         }
 
-        private TransformedItem<TProductDeletionDto, EntityToDelete<TProduct, TVariant>> GetTranformedItemForProduct(TProductDeletionDto deletion, IDictionary<string, TProduct> productsByCode)
+        private TransformedItem<TProductDeletionDto, EntityToDelete<TProduct, TVariant>> GetTransformedItemForProduct(TProductDeletionDto deletion, IDictionary<string, TProduct> productsByCode)
         {
             var productCode = _productCodeResolver.ResolveCode(deletion.RecordId);
             var product = productsByCode.GetValueOrDefault(productCode);
@@ -166,8 +166,7 @@ namespace Prinerio.Storefront.Connector.Catalog
         private IEnumerable<Relation> GetAllRelationsIncludingSiblingRelationsFromVariations(IEnumerable<TVariant> variations)
         {
             var products = variations.SelectMany(variation => _relationRepository.GetParents<ProductVariation>(variation.ContentLink)).Select(relation => relation.Parent).Distinct();
-            var allVariations = products.SelectMany(product => _relationRepository.GetChildren<ProductVariation>(product));
-            return allVariations;
+            return products.SelectMany(product => _relationRepository.GetChildren<ProductVariation>(product));
         }
     }
 }

@@ -64,10 +64,10 @@ namespace Prinerio.Storefront.Connector.Catalog
 
         private TransformedItem<TPriceDeletionDto, PriceToDelete> TransformPrice(TPriceDeletionDto priceDeletion, IDictionary<string, ContentReference> contentLinks)
         {
-            string codeId = _variationCodeResolver.ResolveCode(priceDeletion.RecordId);
-            string productId = _productCodeResolver.ResolveCode(priceDeletion.RecordId);
+            string variationCode = _variationCodeResolver.ResolveCode(priceDeletion.RecordId);
+            string productCode = _productCodeResolver.ResolveCode(priceDeletion.RecordId);
 
-            if (contentLinks.TryGetValue(codeId, out var contentReference) || contentLinks.TryGetValue(productId, out contentReference))
+            if (contentLinks.TryGetValue(variationCode, out var contentReference) || contentLinks.TryGetValue(productCode, out contentReference))
             {
                 var price = _priceDetailService.List(contentReference)
                     .FirstOrDefault(value => PriceIsEqual(priceDeletion, value));

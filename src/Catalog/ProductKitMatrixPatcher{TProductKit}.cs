@@ -13,8 +13,7 @@ namespace Prinerio.Storefront.Connector.Catalog
             return transformedItems.Select(item => profilingItem.MonitorStep(() =>
             {
                 var service = new BundleConfigurationService(item.Source);
-                var bundle = item.Target.Bundle;
-                bundle.ProductKitToVariationMapJson = service.ToJson();
+                item.Target.Bundle.ProductKitToVariationMapJson = service.ToJson();
 
                 return item;
             }));

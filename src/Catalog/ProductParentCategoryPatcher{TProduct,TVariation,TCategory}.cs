@@ -42,7 +42,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 
             foreach (var item in transformedItems)
             {
-                TransformedItem<ProductDto, ProductToSave<TProduct, TVariation>> temp = profilingItem.MonitorStep(() =>
+                yield return profilingItem.MonitorStep(() =>
                 {
                     string parentCategoryCode = _categoryCodeResolver.Resolve(item.Dto.ParentCategoryCode, context.ImportMap, context.ImportSource.SystemId);
 
@@ -55,8 +55,6 @@ namespace Prinerio.Storefront.Connector.Catalog
 
                     return item;
                 });
-
-                yield return temp;
             }
         }
     }

@@ -50,23 +50,21 @@ namespace Prinerio.Storefront.Connector.Catalog
         private RelatedProductDto GetRelatedProductDtoFromProductDto(StagingDocument stagingDocument)
         {
             var productDto = _serializer.Deserialize<ProductDto>(stagingDocument.Data);
-            var item = new RelatedProductDto
+            return new RelatedProductDto
             {
                 RecordId = productDto.RecordId,
                 ProductRelations = productDto.Relations
             };
-            return item;
         }
 
         private RelatedProductDto GetRelatedProductDtoFromProductKitDto(StagingDocument stagingDocument)
         {
             var productKitDto = _serializer.Deserialize<ProductKitDto>(stagingDocument.Data);
-            var item = new RelatedProductDto
+            return new RelatedProductDto
             {
                 RecordId = productKitDto.RecordId,
                 ProductRelations = productKitDto.Relations
             };
-            return item;
         }
     }
 }

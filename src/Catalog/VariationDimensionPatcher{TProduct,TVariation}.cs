@@ -44,13 +44,11 @@ namespace Prinerio.Storefront.Connector.Catalog
 
             foreach (TransformedItem<ProductDto, ProductToSave<TProduct, TVariation>> item in transformedItems)
             {
-                TransformedItem<ProductDto, ProductToSave<TProduct, TVariation>> itemsToYield = profilingItem.MonitorStep(() =>
+                yield return profilingItem.MonitorStep(() =>
                 {
                     PatchItem(item);
                     return item;
                 });
-
-                yield return itemsToYield;
             }
         }
 

@@ -50,7 +50,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 
             foreach (var item in transformedItems)
             {
-                TransformedItem<ProductDto, ProductToSave<TProduct, TVariation>> processedItem = profilingItem.MonitorStep(() =>
+                yield return profilingItem.MonitorStep(() =>
                 {
                     var recordIds = item.Source.Variations.Where(x => x.Id == item.CatalogId).Select(x => _variationResolver.ResolveCode(x.DistinctProductVariantId));
                     string name = string.Join(", ", recordIds.Where(s => !string.IsNullOrWhiteSpace(s)));
@@ -58,8 +58,6 @@ namespace Prinerio.Storefront.Connector.Catalog
 
                     return item;
                 });
-
-                yield return processedItem;
             }
         }
     }

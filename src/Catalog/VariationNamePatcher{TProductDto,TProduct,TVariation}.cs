@@ -51,8 +51,7 @@ namespace Prinerio.Storefront.Connector.Catalog
 
                         if (variation != null)
                         {
-                            var name = this._variationNameFormatter.FormatVariationName(sourceVariation, item.Source);
-                            variation.DisplayName = name;
+                            variation.DisplayName = this._variationNameFormatter.FormatVariationName(sourceVariation, item.Source);
                         }
                     }
 

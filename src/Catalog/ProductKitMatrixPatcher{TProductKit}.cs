@@ -2,11 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Prinerio.Storefront.Connector.Diagnostics;
 using EPiServer.Commerce.Catalog.ContentTypes;
-using IBundleConfigurationJson = Prinerio.Storefront.Connector.Catalog.IBundleConfiguration;
 
 namespace Prinerio.Storefront.Connector.Catalog
 {
-    public class ProductKitMatrixPatcher<TProductKit> : IPatcher<ProductKitDto, ProductKitToSave<TProductKit>> where TProductKit : BundleContent, IBundleConfigurationJson
+    public class ProductKitMatrixPatcher<TProductKit> : IPatcher<ProductKitDto, ProductKitToSave<TProductKit>> where TProductKit : BundleContent, IBundleConfiguration
     {
         public IEnumerable<TransformedItem<ProductKitDto, ProductKitToSave<TProductKit>>> Patch(ImportContext context, IEnumerable<TransformedItem<ProductKitDto, ProductKitToSave<TProductKit>>> transformedItems, IRuntimeProfilingItem profilingItem)
         {

@@ -7,13 +7,11 @@ using EPiServer.Commerce.Catalog.Linking;
 using EPiServer.Core;
 using Mediachase.Commerce.Catalog;
 using Prinerio.Storefront.Connector.Diagnostics;
-using IBundleConfigurationJson = Prinerio.Storefront.Connector.Catalog.IBundleConfiguration;
-using PrinerioEnumerableExtensions = Prinerio.Storefront.Connector.Extensions.EnumerableExtensions;
 using Prinerio.Storefront.Connector.Extensions;
 
 namespace Prinerio.Storefront.Connector.Catalog
 {
-    public partial class ProductKitTransformer<TProductKit> : ITransformer<ProductKitDto, ProductKitToSave<TProductKit>> where TProductKit : BundleContent, IBundleConfigurationJson
+    public partial class ProductKitTransformer<TProductKit> : ITransformer<ProductKitDto, ProductKitToSave<TProductKit>> where TProductKit : BundleContent, IBundleConfiguration
     {
         private const int ChunkSize = 100;
 
@@ -79,7 +77,7 @@ namespace Prinerio.Storefront.Connector.Catalog
                 _catalog = _contentRepository.GetChildren<CatalogContent>(rootLink, _languageSelector.Language).First();
             });
 
-            return PrinerioEnumerableExtensions.ToChunks(items, ChunkSize).SelectMany(TransformChunk);
+            return items.ToChunks(ChunkSize).SelectMany(TransformChunk);
         }
 
         private IEnumerable<TransformedItem<ProductKitDto, ProductKitToSave<TProductKit>>> TransformChunk(IReadOnlyCollection<ProductKitDto> productKits)

@@ -9,11 +9,10 @@ using EPiServer.Commerce.Catalog.Linking;
 using EPiServer.DataAccess;
 using EPiServer.Logging;
 using EPiServer.Security;
-using IBundleConfigurationJson = Prinerio.Storefront.Connector.Catalog.IBundleConfiguration;
 
 namespace Prinerio.Storefront.Connector.Catalog
 {
-    public class ProductKitWriter<TProductKit> : IWriter<ProductKitToSave<TProductKit>> where TProductKit : BundleContent, IBundleConfigurationJson
+    public class ProductKitWriter<TProductKit> : IWriter<ProductKitToSave<TProductKit>> where TProductKit : BundleContent, IBundleConfiguration
     {
         private readonly IContentRepository _contentRepository;
         private readonly ILinksRepository _linkRepository;

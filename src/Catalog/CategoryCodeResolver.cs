@@ -18,7 +18,8 @@ namespace Prinerio.Storefront.Connector.Catalog
 
         public string ResolveRecordId(string code)
         {
-            return code.Replace("_" + _channelConfiguration.StoreId, string.Empty);
+            var suffix = "_" + _channelConfiguration.StoreId;
+            return code.EndsWith(suffix, System.StringComparison.Ordinal) ? code.Substring(0, code.Length - suffix.Length) : code;
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Prinerio.Storefront.Connector.Catalog
         {
             var assetRoot = SiteDefinition.Current.GlobalAssetsRoot;
             return _contentLoader.GetChildren<TContentFolder>(assetRoot, languageSelector.Language)
-                .FirstOrDefault(x => x.Name.Equals(_catalogCodeResolver.ResolveCode(_channelConfiguration.StoreId)));
+                .LastOrDefault(x => x.Name.Equals(_catalogCodeResolver.ResolveCode(_channelConfiguration.StoreId)));
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Prinerio.Storefront.Connector.Catalog
             if (contentReference == null)
                 throw new ArgumentNullException("contentReference");
 
-            return $"Content of type {GetTypeName(typeof(T))} with Content Reference {contentReference} deleted";
+            return $"Content of type {typeof(T).FullName} with Content Reference {contentReference} deleted";
         }
 
         private string GetTypeName(Type type)

@@ -74,13 +74,15 @@ namespace Prinerio.Storefront.Connector.Catalog
         {
             var entryToReferences = entries.ToDictionary(entry => entry, entry => entry.CommerceMediaCollection.Select(x => x.AssetLink));
             var entryToMediaItems = entryToReferences.ToDictionary(d => d.Key, d => new List<TMedia>());
-            var mediaQuery = this._contentRepository.GetItems(entryToReferences.SelectMany(x => x.Value), this._languageSelector.Language);
+            var mediaQuery = this._contentRepository.GetItems(entryToReferences.SelectMany(x => x.Value).Distinct(), this._languageSelector.Language);
 
             foreach (TMedia media in mediaQuery.OfType<TMedia>())
             {
-                var entryContentReference = entryToReferences.FirstOrDefault(x => x.Value.Contains(media.ContentLink));
-                var entryMedia = entryToMediaItems.FirstOrDefault(x => x.Key.ContentLink.CompareToIgnoreWorkID(entryContentReference.Key.ContentLink));
-                entryMedia.Value.Add(media);
+                foreach (var entryContentReference in entryToReferences.Where(x => x.Value.Contains(media.ContentLink)))
+                {
+                    var entryMedia = entryToMediaItems.FirstOrDefault(x => x.Key.ContentLink.CompareToIgnoreWorkID(entryContentReference.Key.ContentLink));
+                    entryMedia.Value.Add(media);
+                }
             }
             
             return entryToMediaItems;

@@ -70,6 +70,7 @@ namespace Prinerio.Storefront.Connector.Catalog
                 }
 
                 createdContentFolder = CreateContentFolder(categoryTree, contentFolderParent);
+                contentFolderTree = null;
             }
 
             dict.Add(categoryTree.ContentLink, contentFolderTree?.ContentLink ?? createdContentFolder.ContentLink);

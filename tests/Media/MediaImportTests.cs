@@ -8,7 +8,10 @@ using System.Text;
 using System.Threading.Tasks;
 using EPiServer;
 using EPiServer.Commerce.Catalog.ContentTypes;
+using EPiServer.Commerce.SpecializedProperties;
 using EPiServer.Core;
+using EPiServer.DataAccess;
+using EPiServer.Security;
 using EPiServer.Web;
 using Mediachase.Commerce.Catalog;
 using Prinerio.Storefront.Connector.Common.Staging;
@@ -172,6 +175,48 @@ namespace Prinerio.Storefront.Connector.Tests.Media
             Assert.Equal(links[1], Entry(site, recordId).CommerceMediaCollection.Single().AssetLink);
             var folderMedia = site.Get<IContentLoader>().GetChildren<CatalogMedia>(Folder(site, CatalogSite.StoreId, "Shoes"));
             Assert.Equal(new[] { links[1] }, folderMedia.Select(x => x.ContentLink));
+        }
+
+        [Fact]
+        public void AMediaDeletionUnlinksTheMediaFromEachEntryThatSharesIt()
+        {
+            var site = SiteWithEntries();
+            site.Stage(StagingType.Product, "shoe", "{ 'RecordId': 'shoe', 'ProductName': 'Shoe', 'CategoryId': 'shoes', 'Categories': [], 'DefaultProductProperties': [], " +
+                "'Relations': [], 'Variations': [{ 'DistinctProductVariantId': 'shoe-40', 'DefaultProductVariationProperties': [] }] }", "en");
+            WriteMedia(site, "a.jpg", "a");
+            StageMedia(site, StagingType.ProductMedia, "boot", false, "a.jpg");
+            site.Run();
+            var shoe = (ProductContent)((ProductContent)Entry(site, "shoe")).CreateWritableClone();
+            shoe.CommerceMediaCollection.Add(new CommerceMedia(Entry(site, "boot").CommerceMediaCollection.Single().AssetLink, "image", "gallery", 0));
+            site.Get<IContentRepository>().Save(shoe, SaveAction.Publish, AccessLevel.NoAccess);
+
+            site.Stage(StagingType.ProductMediaDeletion, "delete-boot", "{\"ParentRecordId\":\"boot\",\"Url\":\"a.jpg\"}", "en");
+            site.Stage(StagingType.ProductMediaDeletion, "delete-shoe", "{\"ParentRecordId\":\"shoe\",\"Url\":\"a.jpg\"}", "en");
+            site.Run();
+
+            Assert.Empty(Entry(site, "boot").CommerceMediaCollection);
+            Assert.Empty(Entry(site, "shoe").CommerceMediaCollection);
+        }
+
+        [Fact]
+        public void AChannelFolderWhoseRouteSegmentIsNotTheCatalogsIsReplacedOnceByOneThatMirrorsTheCategoryTree()
+        {
+            var site = SiteWithEntries();
+            var repository = site.Get<IContentRepository>();
+            var stale = repository.GetDefault<ContentFolder>(SiteDefinition.Current.GlobalAssetsRoot);
+            stale.Name = CatalogSite.StoreId;
+            stale.RouteSegment = "old-store";
+            repository.Save(stale, SaveAction.Publish, AccessLevel.NoAccess);
+            WriteMedia(site, "front.jpg", "front");
+            StageMedia(site, StagingType.ProductMedia, "boot", false, "front.jpg");
+
+            site.Run();
+            site.Run();
+
+            var channelFolders = repository.GetChildren<ContentFolder>(SiteDefinition.Current.GlobalAssetsRoot).Where(x => x.Name == CatalogSite.StoreId).ToArray();
+            Assert.Equal(new[] { "old-store", "store1" }, channelFolders.Select(x => x.RouteSegment));
+            var shoes = repository.GetChildren<ContentFolder>(channelFolders[1].ContentLink).Single(x => x.Name == "Shoes").ContentLink;
+            Assert.Equal(shoes, Media(site, Entry(site, "boot").CommerceMediaCollection.Single().AssetLink).ParentLink);
         }
 
         [NodeFact]

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using EPiServer;
 using EPiServer.Commerce.Catalog.ContentTypes;
@@ -99,6 +100,8 @@ namespace Prinerio.Storefront.Connector.Tests.Products
 
             Assert.Equal(new[] { "V1_store1" }, Children<ProductVariation>(Entry<ProductContent>("P1")));
             Assert.Null(Entry<VariationContent>("V2"));
+            Assert.Contains("Content of type EPiServer.Commerce.Catalog.ContentTypes.VariationContent with Content Reference",
+                File.ReadAllText(Path.Combine(_site.Directory, "logs", "progress.log")));
         }
     }
 }

@@ -39,7 +39,7 @@ namespace Prinerio.Storefront.Connector.Diagnostics
             }
             else if (profilingItem.TotalSteps > 0)
             {
-                statusSuffix = profilingItem.TotalSteps >= profilingItem.ProcessedSteps
+                statusSuffix = profilingItem.TotalSteps > profilingItem.ProcessedSteps
                     ? string.Format("{0}/{1} - {2} {3}",
                         profilingItem.ProcessedSteps,
                         profilingItem.TotalSteps,

@@ -55,5 +55,19 @@ namespace Prinerio.Storefront.Connector.Tests.Diagnostics
             Assert.StartsWith("Products / Read 1/3 - eta: ", statuses[0]);
             Assert.Contains(" avg: ", statuses[0]);
         }
+
+        [Fact]
+        public void StatusLineOfAnItemWithoutAStepCountShowsTheStepReached()
+        {
+            var statuses = new List<string>();
+            var root = new ProfilingItem(_ => { }, "Catalog");
+            var read = root.CreateSubItem("Read");
+            read.Step();
+            read.Step();
+
+            ((IStatusRendererFactory)new StatusRendererFactory()).Create(root, statuses.Add).RenderStatus(read);
+
+            Assert.Equal(new[] { "Read step 2..." }, statuses);
+        }
     }
 }
